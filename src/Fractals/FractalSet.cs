@@ -196,9 +196,8 @@ namespace Fractals
 				// linearly interpolate between pre-computed colors (along full 3-D path)
 				// to smooth index boundaries
 				int		i1		= Math.Max( 0, (int) index );
-				// i2 is i1 + 1, so crColors must hold at least maxIter + 1 entries for an index
-				// just under maxIter; CreateColorMap allocates exactly maxIter.
-				int		i2		= i1 + 1;
+				// i2 is i1 + 1, kept within the maxIter entries that CreateColorMap allocates
+				int		i2		= Math.Min( i1 + 1, maxIter - 1 );
 				// The fractional part of the index weights the two neighbouring colors; index
 				// 10.25 gives 75% of crColors[10] and 25% of crColors[11].
 				double	v2		= index - i1;
@@ -334,6 +333,27 @@ namespace Fractals
 		{
 			size = 1.0;
 			return 0;
+		}
+
+		// Iterates z = z*z + c from z; returns maxIter for a point that never escapes, else the
+		// smooth escape count, with size the magnitude of z at escape (above 2, as the 3D modes need)
+		protected double Escape( double zr, double zi, double cr, double ci, ref double size )
+		{
+			for ( int n = 0; n < maxIter; n++ )
+			{
+				double zr2 = zr * zr;
+				double zi2 = zi * zi;
+
+				if ( zr2 + zi2 > maxMagSquared )
+				{
+					size = Math.Sqrt( zr2 + zi2 );
+					return Math.Max( 0, n + 1 - Math.Log( Math.Log( size ) ) / Math.Log( 2 ) );
+				}
+				zi = 2 * zr * zi + ci;
+				zr = zr2 - zi2 + cr;
+			}
+			size = 2.0;
+			return maxIter;
 		}
 
 		/// <summary>

@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Builds the program and its tests, and runs the tests with Mono in a virtual display.
+set -e
+cd "$(dirname "$0")"
+dotnet build tests -c Release -nologo -v q
+xvfb-run -a -s "-screen 0 1280x800x24" mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+    tests/bin/Release/net48/FractalGenerator.Tests.dll -noappdomain -parallel none
