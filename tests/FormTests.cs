@@ -24,6 +24,17 @@ public class FormTests
         return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
     }
 
+    // The form shows what a render of its fractal's settings gives
+    internal static void AssertShows(FractalForm form)
+    {
+        FractalSet set = form.fractal is Julia ? (FractalSet)new Julia() : new Mandelbrot();
+        set.ReadSettings(form.fractal.CreateSettings("view"), 0);
+        Bitmap expected = FractalTests.Render(set, 800, 600);
+        for (int x = 0; x < 800; x += 40)
+            for (int y = 0; y < 600; y += 40)
+                Assert.Equal(expected.GetPixel(x, y), form.bitmap.GetPixel(x, y));
+    }
+
     [Fact]
     public void StartedWithASettingsFileShowsItsView()
     {
@@ -40,11 +51,66 @@ public class FormTests
         {
             Assert.Equal(path, form.fractal.filename);
             Assert.Contains(Path.GetFileName(path), form.Text);
-            Bitmap expected = FractalTests.Render(saved, 800, 600);
-            for (int x = 0; x < 800; x += 80)
-                for (int y = 0; y < 600; y += 60)
-                    Assert.Equal(expected.GetPixel(x, y), form.bitmap.GetPixel(x, y));
+            Assert.Equal(0.9, form.fractal.ImgCenter);
+            AssertShows(form);
         }
         File.Delete(path);
+    }
+
+    [Fact]
+    public void ZoomsAreStepsOfTheHistory()
+    {
+        Settings.SetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT);
+        using (FractalForm form = Start())
+        {
+            Bitmap first = MyImage.Clone(form.bitmap);
+            // A click at pixel 600 moves the centre 200 pixels right and halves the scale
+            form.ZoomTo(new Point(600, 300), new Point(600, 300));
+            Assert.Equal(0.25, form.fractal.RealCenter, 9);
+            Assert.Equal(0.0025, form.fractal.Scale, 9);
+            AssertShows(form);
+            // A drag from the right bottom to the left top, a quarter of the picture wide
+            form.ZoomTo(new Point(600, 450), new Point(400, 300));
+            Assert.Equal(0.5, form.fractal.RealCenter, 9);
+            Assert.Equal(0.1875, form.fractal.ImgCenter, 9);
+            Assert.Equal(0.000625, form.fractal.Scale, 9);
+
+            form.Back(-1);
+            form.Back(-1);
+            Assert.Equal(0.005, form.fractal.Scale, 9);
+            Assert.Equal(first.GetPixel(700, 100), form.bitmap.GetPixel(700, 100));
+            Assert.NotSame(form.fractal.history[0].bm, form.bitmap);
+
+            form.Back(1);
+            Assert.Equal(0.0025, form.fractal.Scale, 9);
+            form.Back(1);
+            form.Back(1);
+            Assert.Equal(0.000625, form.fractal.Scale, 9);
+            form.ZoomOut();
+            Assert.Equal(0.00125, form.fractal.Scale, 9);
+            AssertShows(form);
+        }
+    }
+
+    [Fact]
+    public void ChosenFractalIsKeptForTheNextStart()
+    {
+        using (FractalForm form = Start())
+        {
+            form.fractal.Style = FractalColorMode.Gradient3D;
+            form.ChooseFractal(Settings.KEY_JULIA);
+            Assert.IsType<Julia>(form.fractal);
+            Assert.Equal(FractalColorMode.Gradient3D, form.fractal.Style);
+            Assert.Equal(0, form.fractal.RealCenter);
+        }
+        try
+        {
+            using (FractalForm form = new FractalForm(new string[0]))
+                Assert.IsType<Julia>(form.fractal);
+        }
+        finally
+        {
+            Settings.SetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT);
+        }
     }
 }

@@ -60,4 +60,68 @@ public class FractalTests
         Assert.Equal(m.crColors[m.Iterations - 1].ToArgb(), bm.GetPixel(0, 0).ToArgb());
         Assert.Equal(Color.Black.ToArgb(), bm.GetPixel(1, 0).ToArgb());
     }
+
+    [Fact]
+    public void SelectZoomInZoomOutAndZoomMoveTheView()
+    {
+        Mandelbrot m = new Mandelbrot();
+        m.Scale = 0.05;
+        Render(m, 80, 60);
+        m.Select(60, 30);
+        Assert.Equal(0.25, m.RealCenter, 9);
+        Assert.Equal(0, m.ImgCenter, 9);
+        m.ZoomIn();
+        Assert.Equal(0.025, m.Scale, 9);
+        m.ZoomOut();
+        Assert.Equal(0.05, m.Scale, 9);
+
+        // -0.75..1.25 by -0.75..0: the wider side sets the scale
+        m.Zoom(20, 15, 60, 30);
+        Assert.Equal(0.25, m.RealCenter, 9);
+        Assert.Equal(-0.375, m.ImgCenter, 9);
+        Assert.Equal(0.025, m.Scale, 9);
+        m.Zoom(10, 10, 10, 50);
+        Assert.Equal(0.025, m.Scale, 9);
+    }
+
+    private static void Step(FractalSet set, Bitmap bm, double center)
+    {
+        set.RealCenter = center;
+        set.UpdateHistory(bm);
+    }
+
+    [Fact]
+    public void HistoryStepsBackAndForwardAndDropsRedoOnANewStep()
+    {
+        Mandelbrot m = new Mandelbrot();
+        Bitmap bm = Render(m, 4, 4);
+        for (int i = 0; i < 3; i++)
+            Step(m, bm, i);
+        Assert.NotNull(m.Back(-1));
+        Assert.Equal(1, m.RealCenter);
+        m.Back(-1);
+        Assert.NotNull(m.Back(-1));
+        Assert.Equal(0, m.hisIndex);
+        Assert.Equal(0, m.RealCenter);
+        m.Back(1);
+        Assert.Equal(1, m.RealCenter);
+        Assert.True(m.mapComplete);
+
+        Step(m, bm, 10);
+        Assert.Equal(2, m.hisIndex);
+        Assert.Equal(10, m.history[2].settings.RealCenter);
+        Assert.Null(m.history[3]);
+    }
+
+    [Fact]
+    public void HistoryKeepsTheNewestHundredSteps()
+    {
+        Mandelbrot m = new Mandelbrot();
+        Bitmap bm = Render(m, 4, 4);
+        for (int i = 0; i <= FractalSet.MAX_HIS; i++)
+            Step(m, bm, i);
+        Assert.Equal(FractalSet.MAX_HIS - 1, m.hisIndex);
+        Assert.Equal(1, m.history[0].settings.RealCenter);
+        Assert.Equal(FractalSet.MAX_HIS, m.history[FractalSet.MAX_HIS - 1].settings.RealCenter);
+    }
 }

@@ -20,6 +20,13 @@ namespace FractalGenerator
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.PictureBox pictureBox1;
+        private System.Windows.Forms.ToolStripMenuItem viewToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem zoomOutToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem backToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem forwardToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem fractalToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem mandelbrotToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem juliaToolStripMenuItem;
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -27,6 +34,11 @@ namespace FractalGenerator
 
         internal FractalSet fractal;
         internal Bitmap bitmap;
+
+        // Where a drag on the picture started, and the rubber band shown while dragging
+        private Point dragStart;
+        private bool dragging = false;
+        private Rectangle band = Rectangle.Empty;
 
         /// <summary>
         /// args[0] may name a settings file, which is shown instead of the starting view.
@@ -45,6 +57,7 @@ namespace FractalGenerator
                 fractal.filename = args[0];
             }
             SetTitle();
+            UpdateControls();
         }
 
         protected override void Dispose(bool disposing)
@@ -61,6 +74,13 @@ namespace FractalGenerator
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.panel1 = new System.Windows.Forms.Panel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
+            this.viewToolStripMenuItem = NewMenu("&View");
+            this.zoomOutToolStripMenuItem = NewItem(viewToolStripMenuItem, "Zoom &Out", Keys.None, this.zoomOutToolStripMenuItem_Click);
+            this.backToolStripMenuItem = NewItem(viewToolStripMenuItem, "&Back", Keys.Control | Keys.Z, this.backToolStripMenuItem_Click);
+            this.forwardToolStripMenuItem = NewItem(viewToolStripMenuItem, "&Forward", Keys.Control | Keys.Y, this.forwardToolStripMenuItem_Click);
+            this.fractalToolStripMenuItem = NewMenu("F&ractal");
+            this.mandelbrotToolStripMenuItem = NewItem(fractalToolStripMenuItem, Settings.KEY_MANDELBROT, Keys.None, this.fractalTypeToolStripMenuItem_Click);
+            this.juliaToolStripMenuItem = NewItem(fractalToolStripMenuItem, Settings.KEY_JULIA, Keys.None, this.fractalTypeToolStripMenuItem_Click);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.panel1.SuspendLayout();
             this.SuspendLayout();
@@ -91,6 +111,10 @@ namespace FractalGenerator
             this.pictureBox1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
             this.pictureBox1.TabIndex = 0;
             this.pictureBox1.TabStop = false;
+            this.pictureBox1.Paint += new System.Windows.Forms.PaintEventHandler(this.pictureBox1_Paint);
+            this.pictureBox1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseDown);
+            this.pictureBox1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseMove);
+            this.pictureBox1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseUp);
             // 
             // FractalForm
             // 
@@ -109,6 +133,21 @@ namespace FractalGenerator
 
         }
 
+        private ToolStripMenuItem NewMenu(string text)
+        {
+            ToolStripMenuItem menu = new ToolStripMenuItem(text);
+            this.menuStrip1.Items.Add(menu);
+            return menu;
+        }
+
+        private ToolStripMenuItem NewItem(ToolStripMenuItem menu, string text, Keys shortcut, EventHandler click)
+        {
+            ToolStripMenuItem item = new ToolStripMenuItem(text, null, click);
+            item.ShortcutKeys = shortcut;
+            menu.DropDownItems.Add(item);
+            return item;
+        }
+
         /// <summary>
         /// A set of the type that Settings.KEY_FRACTAL_TYPE names, at its starting view, with an
         /// index map of the image size.
@@ -118,6 +157,15 @@ namespace FractalGenerator
             FractalSet set = type == Settings.KEY_JULIA ? (FractalSet)new Julia() : new Mandelbrot();
             set.indexMap = new IndexMap(IMAGE_WIDTH, IMAGE_HEIGHT);
             return set;
+        }
+
+        /// <summary>
+        /// Shows the fractal's values in the menu checks.
+        /// </summary>
+        private void UpdateControls()
+        {
+            mandelbrotToolStripMenuItem.Checked = fractal is Mandelbrot;
+            juliaToolStripMenuItem.Checked = fractal is Julia;
         }
 
         private void SetTitle()
@@ -138,11 +186,80 @@ namespace FractalGenerator
             Cursor = Cursors.WaitCursor;
             for (int left = 0; left < bitmap.Width; left += STRIP)
             {
-                fractal.Apply(bitmap, left, Math.Min(STRIP, bitmap.Width - left), true, false);
+                fractal.Apply(bitmap, left, Math.Min(STRIP, bitmap.Width - left), false, true);
                 ShowPicture();
             }
             fractal.UpdateHistory(bitmap);
             Cursor = Cursors.Default;
+        }
+
+        /// <summary>
+        /// A point of the fitted picture as a pixel of the image.
+        /// </summary>
+        private Point ToImage(Point p)
+        {
+            return new Point(p.X * bitmap.Width / pictureBox1.Width, p.Y * bitmap.Height / pictureBox1.Height);
+        }
+
+        /// <summary>
+        /// Zooms to the rectangle between two image pixels; where it has no size, centres the view
+        /// on the pixel and zooms in.
+        /// </summary>
+        internal void ZoomTo(Point p1, Point p2)
+        {
+            if (p1.X == p2.X || p1.Y == p2.Y)
+            {
+                fractal.Select(p2.X, p2.Y);
+                fractal.ZoomIn();
+            }
+            else
+            {
+                fractal.Zoom(Math.Min(p1.X, p2.X), Math.Min(p1.Y, p2.Y), Math.Max(p1.X, p2.X), Math.Max(p1.Y, p2.Y));
+            }
+            Render();
+        }
+
+        internal void ZoomOut()
+        {
+            fractal.ZoomOut();
+            Render();
+        }
+
+        /// <summary>
+        /// Shows a copy of the stored picture count steps back (or forward), with its view, without
+        /// rendering; where there is none the picture stays.
+        /// </summary>
+        internal void Back(int count)
+        {
+            // FractalSet.Back falls back to the oldest entry past the newest one
+            if (count > 0 && (fractal.hisIndex + 1 >= FractalSet.MAX_HIS || fractal.history[fractal.hisIndex + 1] == null))
+            {
+                return;
+            }
+            Bitmap bm = fractal.Back(count);
+            if (bm != null)
+            {
+                bitmap.Dispose();
+                bitmap = MyImage.Clone(bm);
+                ShowPicture();
+                UpdateControls();
+            }
+        }
+
+        /// <summary>
+        /// Changes to the set that type names, with the current colours, at its starting view; the
+        /// choice is kept for the next start.
+        /// </summary>
+        internal void ChooseFractal(string type)
+        {
+            FractalSet old = fractal;
+            fractal = NewFractal(type);
+            fractal.ReadSettings(old.CreateSettings(type), 2);
+            old.Dispose();
+            Settings.SetString(Settings.KEY_FRACTAL_TYPE, type);
+            SetTitle();
+            UpdateControls();
+            Render();
         }
 
         void FractalForm_Shown(object sender, System.EventArgs e)
@@ -153,6 +270,74 @@ namespace FractalGenerator
         void panel1_Resize(object sender, System.EventArgs e)
         {
             ShowPicture();
+        }
+
+        void pictureBox1_MouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right)
+            {
+                ZoomOut();
+            }
+            else if (e.Button == MouseButtons.Left)
+            {
+                dragging = true;
+                dragStart = e.Location;
+            }
+        }
+
+        void pictureBox1_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (dragging)
+            {
+                band = Rectangle.FromLTRB(Math.Min(dragStart.X, e.X), Math.Min(dragStart.Y, e.Y), Math.Max(dragStart.X, e.X), Math.Max(dragStart.Y, e.Y));
+                pictureBox1.Invalidate();
+            }
+        }
+
+        void pictureBox1_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (dragging && e.Button == MouseButtons.Left)
+            {
+                dragging = false;
+                band = Rectangle.Empty;
+                ZoomTo(ToImage(dragStart), ToImage(e.Location));
+            }
+        }
+
+        void pictureBox1_Paint(object sender, PaintEventArgs e)
+        {
+            if (band != Rectangle.Empty)
+            {
+                using (Pen pen = new Pen(Color.White))
+                {
+                    pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
+                    e.Graphics.DrawRectangle(pen, band);
+                }
+            }
+        }
+
+        void zoomOutToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            ZoomOut();
+        }
+
+        void backToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            Back(-1);
+        }
+
+        void forwardToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            Back(1);
+        }
+
+        void fractalTypeToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            string type = ((ToolStripMenuItem)sender).Text;
+            if (!((ToolStripMenuItem)sender).Checked)
+            {
+                ChooseFractal(type);
+            }
         }
     } // Class
 }
