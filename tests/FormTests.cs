@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using Controls;
 using System.Windows.Forms;
 using Fractals;
 using FractalGenerator;
@@ -29,6 +31,9 @@ public class FormTests
     {
         FractalSet set = form.fractal is Julia ? (FractalSet)new Julia() : new Mandelbrot();
         set.ReadSettings(form.fractal.CreateSettings("view"), 0);
+        // The saved gradient keeps four decimals, so the live one is copied
+        set.linearGradient = form.fractal.linearGradient.Clone();
+        set.CreateColorMap();
         Bitmap expected = FractalTests.Render(set, 800, 600);
         for (int x = 0; x < 800; x += 40)
             for (int y = 0; y < 600; y += 40)
@@ -111,6 +116,69 @@ public class FormTests
         finally
         {
             Settings.SetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT);
+        }
+    }
+
+    [Fact]
+    public void RecolouringFromTheIndexMapMatchesAFullRender()
+    {
+        using (FractalForm form = Start())
+        {
+            form.trackHue.Value = 200;
+            Assert.Equal(200, form.fractal.H);
+            AssertShows(form);
+
+            form.fractal.Style = FractalColorMode.Gradient;
+            form.fractal.linearGradient.SetColor(3, Color.Blue);
+            form.Recolor(true);
+            Assert.True(form.fractal.mapComplete);
+            AssertShows(form);
+        }
+    }
+
+    private static void Mouse(ColorBlendPicker picker, string handler, int x)
+    {
+        typeof(ColorBlendPicker).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(picker, new object[] { picker, new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0) });
+    }
+
+    [Fact]
+    public void GradientEditorAndMenusChangeThePicture()
+    {
+        using (FractalForm form = Start())
+        {
+            form.fractal.Style = FractalColorMode.Gradient;
+            Filters.MCGradient gradient = form.fractal.linearGradient;
+            Color first = gradient.GetColor(1), second = gradient.GetColor(2);
+            // Drag stop 1 (at 1/7) to 0.35, past stop 2 (at 2/7); the bar's ends are 32 pixels in
+            ColorBlendPicker picker = form.colorBlendPicker1;
+            Mouse(picker, "ColorBlendPicker_MouseDown", 32 + 252 / 7);
+            Mouse(picker, "ColorBlendPicker_MouseMove", 32 + (int)(252 * 0.35));
+            Mouse(picker, "ColorBlendPicker_MouseUp", 32 + (int)(252 * 0.35));
+            Assert.Equal(second.ToArgb(), gradient.GetColor(1).ToArgb());
+            Assert.Equal(first.ToArgb(), gradient.GetColor(2).ToArgb());
+            Assert.Equal(2 / 7f, gradient.GetPosition(1), 4);
+            Assert.Equal(0.35f, gradient.GetPosition(2), 2);
+            AssertShows(form);
+
+            form.randomGradientToolStripMenuItem.PerformClick();
+            Assert.Equal(gradient.Count, picker.W);
+            Assert.Equal(gradient.Count, form.trackColors.Value);
+            for (int i = 0; i < gradient.Count; i++)
+            {
+                Assert.Equal(gradient.GetColor(i).ToArgb(), picker.GetColor(i).ToArgb());
+                Assert.Equal(gradient.GetPosition(i), picker.GetPosition(i));
+            }
+            AssertShows(form);
+
+            form.trackColors.Value = 5;
+            Assert.Equal(5, gradient.Count);
+            AssertShows(form);
+            form.Render();
+            form.Back(-1);
+            Assert.Equal(8, form.fractal.linearGradient.Count);
+            Assert.Equal(8, form.trackColors.Value);
+            Assert.Equal(8, picker.W);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using ColorSpace;
 using Fractals;
 using FractalGenerator;
 using Xunit;
@@ -123,5 +124,53 @@ public class FractalTests
         Assert.Equal(FractalSet.MAX_HIS - 1, m.hisIndex);
         Assert.Equal(1, m.history[0].settings.RealCenter);
         Assert.Equal(FractalSet.MAX_HIS, m.history[FractalSet.MAX_HIS - 1].settings.RealCenter);
+    }
+
+    private static HSL Hsl(double h, double s, double l)
+    {
+        HSL hsl = new HSL();
+        hsl.H = h;
+        hsl.S = s;
+        hsl.L = l;
+        return hsl;
+    }
+
+    [Fact]
+    public void EachStyleColoursAnIndexByItsRule()
+    {
+        Mandelbrot m = new Mandelbrot();
+        m.H = 90;
+        Bitmap bm = MyImage.NewImage(3, 1, Color.White, 96, 96);
+        m.indexMap = new IndexMap(3, 1);
+        m.indexMap.indexMap[0, 0] = m.Iterations;
+        m.indexMap.indexMap[1, 0] = 128;
+        m.indexMap.indexMap[2, 0] = 10.25;
+        m.indexMap.sizeMap[1, 0] = 3.2;
+        m.indexMap.sizeMap[2, 0] = 3.2;
+        m.mapComplete = true;
+
+        // Hue: 90 degrees plus a quarter turn for index 128 of 512 is 180 degrees
+        m.Style = FractalColorMode.Hue;
+        m.Apply(bm, 0, 3, true, false);
+        Assert.Equal(Color.Black.ToArgb(), bm.GetPixel(0, 0).ToArgb());
+        Assert.Equal(ColorSpaceConverter.HSL2RGB(Hsl(0.5, 0.9, 0.9)).ToArgb(), bm.GetPixel(1, 0).ToArgb());
+        // 3D: luminance 1 - 1.6 / size
+        m.Style = FractalColorMode.Hue3D;
+        m.Apply(bm, 0, 3, true, false);
+        Assert.Equal(Color.Black.ToArgb(), bm.GetPixel(0, 0).ToArgb());
+        Assert.Equal(ColorSpaceConverter.HSL2RGB(Hsl(0.5, 0.9, 0.5)).ToArgb(), bm.GetPixel(1, 0).ToArgb());
+
+        // Gradient: index 10.25 mixes 75% of colour 10 with 25% of colour 11
+        m.Style = FractalColorMode.Gradient;
+        m.Apply(bm, 0, 3, true, false);
+        Color c10 = m.crColors[10], c11 = m.crColors[11];
+        Color mixed = Color.FromArgb((int)(0.75 * c10.R + 0.25 * c11.R), (int)(0.75 * c10.G + 0.25 * c11.G), (int)(0.75 * c10.B + 0.25 * c11.B));
+        Assert.Equal(mixed.ToArgb(), bm.GetPixel(2, 0).ToArgb());
+        Assert.Equal(Color.Black.ToArgb(), bm.GetPixel(0, 0).ToArgb());
+        m.Style = FractalColorMode.Gradient3D;
+        m.Apply(bm, 0, 3, true, false);
+        HSL hsl = ColorSpaceConverter.RGB2HSL(mixed);
+        hsl.L = 0.5;
+        Assert.Equal(ColorSpaceConverter.HSL2RGB(hsl).ToArgb(), bm.GetPixel(2, 0).ToArgb());
     }
 }

@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.Reflection;
 using System.Threading;
+using ColorSpace;
 using Controls;
 using FileAssociation;
 using Filters;
@@ -171,5 +172,79 @@ public class PartsTests
         Step(tb, "pictureBox2_Click");
         Assert.Equal(2, tb.Value);
         Assert.Equal(3, changes);
+    }
+
+    [Fact]
+    public void GradientCountAlternatingColoursAndPositionsFollowTheirRules()
+    {
+        MCGradient g = new MCGradient();
+        g.Count = 0;
+        g.Count = MCGradient.MAX_COLORS + 1;
+        Assert.Equal(8, g.Count);
+        Assert.Equal(0f, g.GetPosition(0));
+        Assert.Equal(1f / 7f, g.GetPosition(1), 5);
+        Assert.Equal(1f, g.GetPosition(7));
+
+        g.SetColor(2, Color.FromArgb(100, 1, 2, 3));
+        Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), g.GetColor(2).ToArgb());
+        g.SetPosition(2, 0.5f);
+        Assert.Equal(0.5f, g.GetPosition(2));
+        Assert.Equal(0.5f * 7f / 19f, g.POSITIONS[2], 5);
+
+        g.Alternating = true;
+        g.SetColor(4, Color.Red);
+        for (int i = 0; i < MCGradient.MAX_COLORS; i += 2)
+            Assert.Equal(Color.Red.ToArgb(), g.COLORS[i].ToArgb());
+        Assert.Equal(g.COLORS[1].ToArgb(), g.GetColor(5).ToArgb());
+
+        float before = g.GetPosition(3);
+        g.RandomPositions(new Random(1));
+        Assert.Equal(before, g.GetPosition(3));
+        Assert.Equal(0f, g.POSITIONS[0]);
+        Assert.Equal(1f, g.POSITIONS[MCGradient.MAX_COLORS - 1]);
+        for (int i = 1; i < MCGradient.MAX_COLORS; i++)
+            Assert.InRange(g.POSITIONS[i], g.POSITIONS[i - 1], 1f);
+    }
+
+    private static HSL Hsl(Color c)
+    {
+        return ColorSpaceConverter.RGB2HSL(c);
+    }
+
+    [Fact]
+    public void ColourSpacesConvertAndAdjust()
+    {
+        Color orange = Color.FromArgb(255, 153, 0);
+        HSL hsl = Hsl(orange);
+        Assert.Equal(0.1, hsl.H, 9);
+        Assert.Equal(1, hsl.S, 9);
+        Assert.Equal(1, hsl.L, 9);
+        Assert.Equal(orange.ToArgb(), ColorSpaceConverter.HSL2RGB(hsl).ToArgb());
+        hsl.H = 1.5;
+        Assert.Equal(Color.Black.ToArgb(), ColorSpaceConverter.HSL2RGB(hsl).ToArgb());
+
+        CMYK cmyk = ColorSpaceConverter.RGB2CMYK(Color.Red);
+        Assert.Equal(new[] { 0.0, 1, 1, 0 }, new[] { cmyk.C, cmyk.M, cmyk.Y, cmyk.K });
+        Assert.Equal(1, ColorSpaceConverter.RGB2CMYK(Color.Black).K);
+        Assert.Equal(Color.FromArgb(64, 128, 191).ToArgb(), ColorSpaceConverter.CMYK2RGB(ColorSpaceConverter.RGB2CMYK(64, 128, 191)).ToArgb());
+        CMYK adjusted = ColorSpaceConverter.CMYK2CMYK_Adjusted(new CMYK(0.5, 0, 0, 0.5));
+        Assert.Equal(new[] { 0.75, 0.5, 0.5, 0 }, new[] { adjusted.C, adjusted.M, adjusted.Y, adjusted.K });
+
+        LAB white = ColorSpaceConverter.RGB2Lab(Color.White);
+        Assert.Equal(100, white.L, 1);
+        Assert.Equal(0, white.A, 1);
+        Assert.Equal(0, white.B, 1);
+        Color back = ColorSpaceConverter.Lab2RGB(ColorSpaceConverter.RGB2Lab(Color.FromArgb(40, 120, 200)));
+        Assert.InRange(back.R, 39, 40);
+        Assert.InRange(back.G, 119, 120);
+        Assert.InRange(back.B, 199, 200);
+        Assert.Equal(70, ColorSpaceConverter.RGB2Lab(Color.Yellow).B);
+
+        Assert.Equal(Color.FromArgb(128, 0, 0).ToArgb(), ColorSpaceConverter.SetBrightness(Color.Red, 0.5).ToArgb());
+        Assert.Equal(Color.FromArgb(128, 0, 0).ToArgb(), ColorSpaceConverter.ModifyBrightness(Color.Red, 0.5).ToArgb());
+        Assert.Equal(Color.FromArgb(255, 255, 255).ToArgb(), ColorSpaceConverter.SetSaturation(Color.Red, 0).ToArgb());
+        Assert.Equal(Color.FromArgb(255, 128, 128).ToArgb(), ColorSpaceConverter.ModifySaturation(Color.Red, 0.5).ToArgb());
+        Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), ColorSpaceConverter.SetHue(Color.Red, 1.0 / 3.0).ToArgb());
+        Assert.Equal(0.2, Hsl(ColorSpaceConverter.ModifyHue(orange, 2)).H, 2);
     }
 }

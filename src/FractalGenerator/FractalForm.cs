@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using Controls;
+using Filters;
 using Fractals;
 
 namespace FractalGenerator
@@ -27,6 +29,25 @@ namespace FractalGenerator
         private System.Windows.Forms.ToolStripMenuItem fractalToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem mandelbrotToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem juliaToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem colorsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem hueToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem hue3DToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem gradientToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem gradient3DToolStripMenuItem;
+        internal System.Windows.Forms.ToolStripMenuItem randomColorsToolStripMenuItem;
+        internal System.Windows.Forms.ToolStripMenuItem randomPositionsToolStripMenuItem;
+        internal System.Windows.Forms.ToolStripMenuItem randomGradientToolStripMenuItem;
+        internal System.Windows.Forms.ToolStripMenuItem resetPositionsToolStripMenuItem;
+        internal System.Windows.Forms.ToolStripMenuItem alternatingToolStripMenuItem;
+        private System.Windows.Forms.Panel panel2;
+        private System.Windows.Forms.Label lblHue;
+        internal Controls.MyTrackbar trackHue;
+        private System.Windows.Forms.Label lblIterations;
+        internal Controls.MyTrackbar trackIterations;
+        private System.Windows.Forms.Label lblColors;
+        internal Controls.MyTrackbar trackColors;
+        private System.Windows.Forms.Label lblGradient;
+        internal Controls.ColorBlendPicker colorBlendPicker1;
         /// <summary>
         /// Required designer variable.
         /// </summary>
@@ -39,6 +60,9 @@ namespace FractalGenerator
         private Point dragStart;
         private bool dragging = false;
         private Rectangle band = Rectangle.Empty;
+        // Set while the controls are made to show the fractal's values, so they change nothing
+        private bool updating = false;
+        private Random random = new Random();
 
         /// <summary>
         /// args[0] may name a settings file, which is shown instead of the starting view.
@@ -81,6 +105,31 @@ namespace FractalGenerator
             this.fractalToolStripMenuItem = NewMenu("F&ractal");
             this.mandelbrotToolStripMenuItem = NewItem(fractalToolStripMenuItem, Settings.KEY_MANDELBROT, Keys.None, this.fractalTypeToolStripMenuItem_Click);
             this.juliaToolStripMenuItem = NewItem(fractalToolStripMenuItem, Settings.KEY_JULIA, Keys.None, this.fractalTypeToolStripMenuItem_Click);
+            this.colorsToolStripMenuItem = NewMenu("&Colors");
+            this.hueToolStripMenuItem = NewItem(colorsToolStripMenuItem, "&Hue", Keys.None, this.styleToolStripMenuItem_Click);
+            this.hue3DToolStripMenuItem = NewItem(colorsToolStripMenuItem, "Hue &3D", Keys.None, this.styleToolStripMenuItem_Click);
+            this.gradientToolStripMenuItem = NewItem(colorsToolStripMenuItem, "&Gradient", Keys.None, this.styleToolStripMenuItem_Click);
+            this.gradient3DToolStripMenuItem = NewItem(colorsToolStripMenuItem, "Gradient 3&D", Keys.None, this.styleToolStripMenuItem_Click);
+            this.colorsToolStripMenuItem.DropDownItems.Add(new ToolStripSeparator());
+            this.randomColorsToolStripMenuItem = NewItem(colorsToolStripMenuItem, "Random &Colors", Keys.None, this.randomColorsToolStripMenuItem_Click);
+            this.randomPositionsToolStripMenuItem = NewItem(colorsToolStripMenuItem, "Random &Positions", Keys.None, this.randomPositionsToolStripMenuItem_Click);
+            this.randomGradientToolStripMenuItem = NewItem(colorsToolStripMenuItem, "&Random Gradient", Keys.None, this.randomGradientToolStripMenuItem_Click);
+            this.resetPositionsToolStripMenuItem = NewItem(colorsToolStripMenuItem, "R&eset Positions", Keys.None, this.resetPositionsToolStripMenuItem_Click);
+            this.alternatingToolStripMenuItem = NewItem(colorsToolStripMenuItem, "&Alternating", Keys.None, this.alternatingToolStripMenuItem_Click);
+            this.hueToolStripMenuItem.Tag = FractalColorMode.Hue;
+            this.hue3DToolStripMenuItem.Tag = FractalColorMode.Hue3D;
+            this.gradientToolStripMenuItem.Tag = FractalColorMode.Gradient;
+            this.gradient3DToolStripMenuItem.Tag = FractalColorMode.Gradient3D;
+            this.panel2 = new System.Windows.Forms.Panel();
+            this.lblHue = new System.Windows.Forms.Label();
+            this.trackHue = new Controls.MyTrackbar();
+            this.lblIterations = new System.Windows.Forms.Label();
+            this.trackIterations = new Controls.MyTrackbar();
+            this.lblColors = new System.Windows.Forms.Label();
+            this.trackColors = new Controls.MyTrackbar();
+            this.lblGradient = new System.Windows.Forms.Label();
+            this.colorBlendPicker1 = new Controls.ColorBlendPicker();
+            this.panel2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.panel1.SuspendLayout();
             this.SuspendLayout();
@@ -116,10 +165,94 @@ namespace FractalGenerator
             this.pictureBox1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseMove);
             this.pictureBox1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.pictureBox1_MouseUp);
             // 
+            // panel2
+            // 
+            this.panel2.Controls.Add(this.lblHue);
+            this.panel2.Controls.Add(this.trackHue);
+            this.panel2.Controls.Add(this.lblIterations);
+            this.panel2.Controls.Add(this.trackIterations);
+            this.panel2.Controls.Add(this.lblColors);
+            this.panel2.Controls.Add(this.trackColors);
+            this.panel2.Controls.Add(this.lblGradient);
+            this.panel2.Controls.Add(this.colorBlendPicker1);
+            this.panel2.Dock = System.Windows.Forms.DockStyle.Right;
+            this.panel2.Location = new System.Drawing.Point(816, 24);
+            this.panel2.Name = "panel2";
+            this.panel2.Size = new System.Drawing.Size(336, 616);
+            this.panel2.TabIndex = 2;
+            // 
+            // lblHue
+            // 
+            this.lblHue.AutoSize = true;
+            this.lblHue.Location = new System.Drawing.Point(8, 12);
+            this.lblHue.Name = "lblHue";
+            this.lblHue.Text = "Hue";
+            // 
+            // trackHue
+            // 
+            this.trackHue.Location = new System.Drawing.Point(8, 32);
+            this.trackHue.Maximum = 360;
+            this.trackHue.Name = "trackHue";
+            this.trackHue.Size = new System.Drawing.Size(316, 24);
+            this.trackHue.TabIndex = 0;
+            this.trackHue.ValueChanged += new System.EventHandler(this.trackHue_ValueChanged);
+            // 
+            // lblIterations
+            // 
+            this.lblIterations.AutoSize = true;
+            this.lblIterations.Location = new System.Drawing.Point(8, 68);
+            this.lblIterations.Name = "lblIterations";
+            this.lblIterations.Text = "Iterations";
+            // 
+            // trackIterations
+            // 
+            this.trackIterations.Location = new System.Drawing.Point(8, 88);
+            this.trackIterations.Maximum = 4096;
+            this.trackIterations.Minimum = 16;
+            this.trackIterations.Name = "trackIterations";
+            this.trackIterations.Size = new System.Drawing.Size(316, 24);
+            this.trackIterations.TabIndex = 1;
+            this.trackIterations.SliderMouseUp += new System.EventHandler(this.trackIterations_SliderMouseUp);
+            // 
+            // lblColors
+            // 
+            this.lblColors.AutoSize = true;
+            this.lblColors.Location = new System.Drawing.Point(8, 124);
+            this.lblColors.Name = "lblColors";
+            this.lblColors.Text = "Colors";
+            // 
+            // trackColors
+            // 
+            this.trackColors.Location = new System.Drawing.Point(8, 144);
+            this.trackColors.Maximum = MCGradient.MAX_COLORS;
+            this.trackColors.Minimum = MCGradient.MIN_COLORS;
+            this.trackColors.Name = "trackColors";
+            this.trackColors.Size = new System.Drawing.Size(316, 24);
+            this.trackColors.TabIndex = 2;
+            this.trackColors.ValueChanged += new System.EventHandler(this.trackColors_ValueChanged);
+            // 
+            // lblGradient
+            // 
+            this.lblGradient.AutoSize = true;
+            this.lblGradient.Location = new System.Drawing.Point(8, 180);
+            this.lblGradient.Name = "lblGradient";
+            this.lblGradient.Text = "Gradient";
+            // 
+            // colorBlendPicker1
+            // 
+            this.colorBlendPicker1.Language = Settings.GetInt32(Settings.KEY_LANGUAGE, Settings.LANGUAGE);
+            this.colorBlendPicker1.Location = new System.Drawing.Point(8, 200);
+            this.colorBlendPicker1.Name = "colorBlendPicker1";
+            this.colorBlendPicker1.Size = new System.Drawing.Size(316, 52);
+            this.colorBlendPicker1.TabIndex = 3;
+            this.colorBlendPicker1.ColorChanged += new System.EventHandler(this.colorBlendPicker1_ColorChanged);
+            this.colorBlendPicker1.PositionChanged += new System.EventHandler(this.colorBlendPicker1_PositionChanged);
+            // 
             // FractalForm
             // 
-            this.ClientSize = new System.Drawing.Size(1024, 664);
+            this.ClientSize = new System.Drawing.Size(1152, 640);
             this.Controls.Add(this.panel1);
+            this.Controls.Add(this.panel2);
             this.Controls.Add(this.menuStrip1);
             this.MainMenuStrip = this.menuStrip1;
             this.Name = "FractalForm";
@@ -128,6 +261,8 @@ namespace FractalGenerator
             this.Shown += new System.EventHandler(this.FractalForm_Shown);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.panel1.ResumeLayout(false);
+            this.panel2.ResumeLayout(false);
+            this.panel2.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -166,6 +301,43 @@ namespace FractalGenerator
         {
             mandelbrotToolStripMenuItem.Checked = fractal is Mandelbrot;
             juliaToolStripMenuItem.Checked = fractal is Julia;
+            foreach (ToolStripMenuItem item in new ToolStripMenuItem[] { hueToolStripMenuItem, hue3DToolStripMenuItem, gradientToolStripMenuItem, gradient3DToolStripMenuItem })
+            {
+                item.Checked = (FractalColorMode)item.Tag == fractal.Style;
+            }
+            alternatingToolStripMenuItem.Checked = fractal.linearGradient.Alternating;
+
+            updating = true;
+            trackHue.Value = (int)fractal.H;
+            trackIterations.Value = fractal.Iterations;
+            trackColors.Value = fractal.linearGradient.Count;
+            MCGradient gradient = fractal.linearGradient;
+            colorBlendPicker1.W = gradient.Count;
+            for (int i = 0; i < gradient.Count; i++)
+            {
+                colorBlendPicker1.SetColor(i, gradient.GetColor(i), gradient.GetPosition(i));
+            }
+            colorBlendPicker1.Invalidate();
+            updating = false;
+        }
+
+        /// <summary>
+        /// Colours the picture again from the complete index map, without iterating.
+        /// </summary>
+        internal void Recolor(bool gradientChanged)
+        {
+            if (gradientChanged)
+            {
+                fractal.CreateColorMap();
+            }
+            fractal.Apply(bitmap, 0, bitmap.Width, true, false);
+            pictureBox1.Refresh();
+        }
+
+        private void GradientChanged()
+        {
+            UpdateControls();
+            Recolor(true);
         }
 
         private void SetTitle()
@@ -338,6 +510,95 @@ namespace FractalGenerator
             {
                 ChooseFractal(type);
             }
+        }
+
+        void styleToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.Style = (FractalColorMode)((ToolStripMenuItem)sender).Tag;
+            UpdateControls();
+            Recolor(false);
+        }
+
+        void randomColorsToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.RandomColors(random);
+            GradientChanged();
+        }
+
+        void randomPositionsToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.RandomPositions(random);
+            fractal.linearGradient.Count = fractal.linearGradient.Count;
+            GradientChanged();
+        }
+
+        void randomGradientToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.RandomValues(random);
+            GradientChanged();
+        }
+
+        void resetPositionsToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.ResetPositions();
+            GradientChanged();
+        }
+
+        void alternatingToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.Alternating = !fractal.linearGradient.Alternating;
+            GradientChanged();
+        }
+
+        void trackHue_ValueChanged(object sender, System.EventArgs e)
+        {
+            if (!updating)
+            {
+                fractal.H = trackHue.Value;
+                Recolor(false);
+            }
+        }
+
+        void trackIterations_SliderMouseUp(object sender, System.EventArgs e)
+        {
+            if (fractal.Iterations != trackIterations.Value)
+            {
+                fractal.Iterations = trackIterations.Value;
+                Render();
+            }
+        }
+
+        void trackColors_ValueChanged(object sender, System.EventArgs e)
+        {
+            if (!updating)
+            {
+                fractal.linearGradient.Count = trackColors.Value;
+                GradientChanged();
+            }
+        }
+
+        void colorBlendPicker1_ColorChanged(object sender, System.EventArgs e)
+        {
+            int p1 = colorBlendPicker1.P1;
+            int p2 = colorBlendPicker1.P2;
+            if (p2 == -1)
+            {
+                fractal.linearGradient.SetColor(p1, colorBlendPicker1.GetColor(p1));
+            }
+            else
+            {
+                // A drag passed a neighbour: the two stops swapped colours, and the passed one took
+                // the dragged one's place
+                fractal.linearGradient.SetColor(p1, colorBlendPicker1.GetColor(p1), p2, colorBlendPicker1.GetColor(p2));
+                fractal.linearGradient.SetPosition(p2, colorBlendPicker1.GetPosition(p2));
+            }
+            Recolor(true);
+        }
+
+        void colorBlendPicker1_PositionChanged(object sender, System.EventArgs e)
+        {
+            fractal.linearGradient.SetPosition(colorBlendPicker1.P1, colorBlendPicker1.GetPosition(colorBlendPicker1.P1));
+            Recolor(true);
         }
     } // Class
 }
