@@ -21,6 +21,29 @@ public class FormTests
         return form;
     }
 
+    // Answers the next window that opens over the main window, and tells its title
+    internal static Func<string> Answer(Action<Form> answer)
+    {
+        string title = null;
+        Timer timer = new Timer();
+        timer.Interval = 100;
+        timer.Tick += delegate
+        {
+            foreach (Form f in Application.OpenForms)
+            {
+                if (!(f is FractalForm) && f.Visible)
+                {
+                    timer.Stop();
+                    title = f.Text;
+                    answer(f);
+                    return;
+                }
+            }
+        };
+        timer.Start();
+        return delegate { timer.Stop(); return title; };
+    }
+
     internal static string TempFile(string extension)
     {
         return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
@@ -179,6 +202,106 @@ public class FormTests
             Assert.Equal(8, form.fractal.linearGradient.Count);
             Assert.Equal(8, form.trackColors.Value);
             Assert.Equal(8, picker.W);
+        }
+    }
+
+    [Fact]
+    public void SavedViewOpensAgainAndIsListedAsRecent()
+    {
+        string path = TempFile(".fractal");
+        string text = TempFile(".txt");
+        File.WriteAllText(text, "not a view");
+        Settings.SetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT);
+        using (FractalForm form = Start())
+        {
+            form.ZoomTo(new Point(100, 100), new Point(100, 100));
+            form.fractal.Style = FractalColorMode.Gradient3D;
+            form.SaveSettings(path);
+            Assert.Equal(path, form.recentFiles.GetFileList()[form.recentFiles.Count - 1].FileName);
+        }
+        try
+        {
+            using (FractalForm form = Start())
+            {
+                Assert.True(form.recentFiles.Contains(path));
+                form.OpenSettings(path, 0);
+                Assert.Equal(FractalColorMode.Gradient3D, form.fractal.Style);
+                Assert.Equal(0.0025, form.fractal.Scale, 9);
+                Assert.Contains(Path.GetFileName(path), form.Text);
+                AssertShows(form);
+
+                Func<string> message = Answer(f => f.Close());
+                form.OpenSettings(text, 0);
+                Assert.Equal(Settings.FRACTAL_NAME_VERSION, message());
+                Assert.Equal(0.0025, form.fractal.Scale, 9);
+                Assert.Equal(path, form.fractal.filename);
+            }
+        }
+        finally
+        {
+            File.Delete(path);
+            File.Delete(text);
+        }
+    }
+
+    [Fact]
+    public void OpenColorsAndOpenLocationChangeOnlyTheirPart()
+    {
+        Mandelbrot saved = new Mandelbrot();
+        saved.RealCenter = 0.3;
+        saved.Scale = 0.001;
+        saved.Style = FractalColorMode.Gradient;
+        saved.linearGradient.SetColor(0, Color.Blue);
+        string path = TempFile(".fractal");
+        saved.SaveSettings(path);
+        using (FractalForm form = Start())
+        {
+            form.OpenSettings(path, 2);
+            Assert.Equal(FractalColorMode.Gradient, form.fractal.Style);
+            Assert.Equal(Color.Blue.ToArgb(), form.fractal.linearGradient.GetColor(0).ToArgb());
+            Assert.Equal(0.005, form.fractal.Scale, 9);
+            Assert.Equal("", form.fractal.filename);
+            AssertShows(form);
+
+            form.fractal.Style = FractalColorMode.Hue;
+            form.OpenSettings(path, 1);
+            Assert.Equal(FractalColorMode.Hue, form.fractal.Style);
+            Assert.Equal(0.3, form.fractal.RealCenter, 9);
+            Assert.Equal(0.001, form.fractal.Scale, 9);
+            AssertShows(form);
+        }
+        File.Delete(path);
+    }
+
+    [Fact]
+    public void FavoriteIsListedAtTheNextStartAndShowsItsView()
+    {
+        string added = null;
+        try
+        {
+            using (FractalForm form = Start())
+            {
+                form.ZoomOut();
+                string[] before = Directory.Exists(form.favoritesFolder) ? Directory.GetFiles(form.favoritesFolder) : new string[0];
+                form.AddToFavorites();
+                added = Array.Find(Directory.GetFiles(form.favoritesFolder), f => Array.IndexOf(before, f) < 0);
+                Assert.StartsWith("Favorite", Path.GetFileName(added));
+            }
+            using (FractalForm form = Start())
+            {
+                ToolStripItem item = null;
+                foreach (ToolStripItem i in form.favoritesToolStripMenuItem.DropDownItems)
+                    if (i.Text == Path.GetFileNameWithoutExtension(added))
+                        item = i;
+                item.PerformClick();
+                Assert.Equal(0.01, form.fractal.Scale, 9);
+                AssertShows(form);
+            }
+        }
+        finally
+        {
+            if (added != null)
+                File.Delete(added);
         }
     }
 }

@@ -173,4 +173,49 @@ public class FractalTests
         hsl.L = 0.5;
         Assert.Equal(ColorSpaceConverter.HSL2RGB(hsl).ToArgb(), bm.GetPixel(2, 0).ToArgb());
     }
+
+    [Fact]
+    public void SettingsFileKeepsTheWholeView()
+    {
+        Julia j = new Julia();
+        j.RealC = 0.25;
+        j.ImgC = -0.5;
+        j.RealCenter = 0.125;
+        j.ImgCenter = -0.375;
+        j.Scale = 0.0001;
+        j.Iterations = 300;
+        j.H = 45;
+        j.Style = FractalColorMode.Hue3D;
+        j.linearGradient.Count = 12;
+        j.linearGradient.SetColor(11, Color.Teal);
+        string path = FormTests.TempFile(".fractal");
+        j.SaveSettings(path, "Teal");
+
+        FractalSettings settings = FractalSet.GetSettings(path);
+        File.Delete(path);
+        Assert.Equal("Teal", settings.Name);
+        Julia read = new Julia();
+        read.ReadSettings(settings, 0);
+        Assert.Equal(j.CreateSettings("Teal").Gradient, read.CreateSettings("Teal").Gradient);
+        Assert.Equal(Color.Teal.ToArgb(), read.linearGradient.GetColor(11).ToArgb());
+        Assert.Equal(new object[] { 0.25, -0.5, 0.125, -0.375, 0.0001, 300, 45.0, FractalColorMode.Hue3D },
+            new object[] { read.RealC, read.ImgC, read.RealCenter, read.ImgCenter, read.Scale, read.Iterations, read.H, read.Style });
+
+        // Mode 1 takes the place and parameters, mode 2 the style and gradient
+        Julia location = new Julia();
+        location.ReadSettings(settings, 1);
+        Assert.Equal(0.0001, location.Scale);
+        Assert.Equal(0.25, location.RealC);
+        Assert.Equal(FractalColorMode.Hue, location.Style);
+        Assert.Equal(8, location.linearGradient.Count);
+        Julia colours = new Julia();
+        colours.ReadSettings(settings, 2);
+        Assert.Equal(FractalColorMode.Hue3D, colours.Style);
+        Assert.Equal(12, colours.linearGradient.Count);
+        Assert.Equal(0.005, colours.Scale);
+        Assert.Equal(512, colours.Iterations);
+        Assert.Equal(512, colours.crColors.Length);
+
+        Assert.Null(FractalSet.GetSettings(path));
+    }
 }

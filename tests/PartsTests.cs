@@ -247,4 +247,19 @@ public class PartsTests
         Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), ColorSpaceConverter.SetHue(Color.Red, 1.0 / 3.0).ToArgb());
         Assert.Equal(0.2, Hsl(ColorSpaceConverter.ModifyHue(orange, 2)).H, 2);
     }
+
+    [Fact]
+    public void RecentFilesHoldNoDuplicatesAndDropTheOldest()
+    {
+        MostRecentFiles files = new MostRecentFiles(2);
+        files.Add(new MostRecentFile("/a/One.fractal"));
+        files.Add(new MostRecentFile("/a/one.FRACTAL"));
+        Assert.Equal(1, files.Count);
+        files.Add(new MostRecentFile("/a/two.fractal"));
+        files.Add(new MostRecentFile("/a/three.fractal"));
+        Assert.Equal(new[] { "/a/two.fractal", "/a/three.fractal" }, Array.ConvertAll(files.GetFileList(), f => f.FileName));
+        Assert.Equal(1, files.GetIndex("/A/THREE.fractal"));
+        files.Remove("/A/Two.Fractal");
+        Assert.Equal(new[] { "/a/three.fractal" }, Array.ConvertAll(files.GetFileList(), f => f.FileName));
+    }
 }

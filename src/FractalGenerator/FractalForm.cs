@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Controls;
+using FileAssociation;
 using Filters;
 using Fractals;
 
@@ -18,10 +19,22 @@ namespace FractalGenerator
         private const int IMAGE_HEIGHT = 600;
         // Width of the strips that are rendered between two refreshes of the picture
         private const int STRIP = 50;
+        private const string FRACTAL_EXTENSION = ".fractal";
+        private const string PROG_ID = "FractalGenerator.Settings";
+        private const string KEY_RECENT_FILE = "Recent File ";
 
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.PictureBox pictureBox1;
+        private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openColorsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem openLocationToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem saveAsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripSeparator recentFilesSeparator;
+        internal System.Windows.Forms.ToolStripMenuItem favoritesToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem addToFavoritesToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem viewToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem zoomOutToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem backToolStripMenuItem;
@@ -64,6 +77,9 @@ namespace FractalGenerator
         private bool updating = false;
         private Random random = new Random();
 
+        internal MostRecentFiles recentFiles = new MostRecentFiles(4);
+        internal string favoritesFolder = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Settings.FRACTAL_NAME), "Favorites");
+
         /// <summary>
         /// args[0] may name a settings file, which is shown instead of the starting view.
         /// </summary>
@@ -82,6 +98,17 @@ namespace FractalGenerator
             }
             SetTitle();
             UpdateControls();
+            for (int i = 0; i < recentFiles.MaxCount; i++)
+            {
+                string file = Settings.GetString(KEY_RECENT_FILE + i.ToString());
+                if (file != null)
+                {
+                    recentFiles.Add(new MostRecentFile(file));
+                }
+            }
+            ShowRecentFiles();
+            LoadFavorites();
+            Associate();
         }
 
         protected override void Dispose(bool disposing)
@@ -98,6 +125,14 @@ namespace FractalGenerator
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.panel1 = new System.Windows.Forms.Panel();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
+            this.fileToolStripMenuItem = NewMenu("&File");
+            this.openToolStripMenuItem = NewItem(fileToolStripMenuItem, "&Open...", Keys.Control | Keys.O, this.openToolStripMenuItem_Click);
+            this.openColorsToolStripMenuItem = NewItem(fileToolStripMenuItem, "Open &Colors...", Keys.None, this.openColorsToolStripMenuItem_Click);
+            this.openLocationToolStripMenuItem = NewItem(fileToolStripMenuItem, "Open &Location...", Keys.None, this.openLocationToolStripMenuItem_Click);
+            this.saveToolStripMenuItem = NewItem(fileToolStripMenuItem, "&Save", Keys.Control | Keys.S, this.saveToolStripMenuItem_Click);
+            this.saveAsToolStripMenuItem = NewItem(fileToolStripMenuItem, "Save &As...", Keys.None, this.saveAsToolStripMenuItem_Click);
+            this.recentFilesSeparator = new System.Windows.Forms.ToolStripSeparator();
+            this.fileToolStripMenuItem.DropDownItems.Add(this.recentFilesSeparator);
             this.viewToolStripMenuItem = NewMenu("&View");
             this.zoomOutToolStripMenuItem = NewItem(viewToolStripMenuItem, "Zoom &Out", Keys.None, this.zoomOutToolStripMenuItem_Click);
             this.backToolStripMenuItem = NewItem(viewToolStripMenuItem, "&Back", Keys.Control | Keys.Z, this.backToolStripMenuItem_Click);
@@ -119,6 +154,9 @@ namespace FractalGenerator
             this.hueToolStripMenuItem.Tag = FractalColorMode.Hue;
             this.hue3DToolStripMenuItem.Tag = FractalColorMode.Hue3D;
             this.gradientToolStripMenuItem.Tag = FractalColorMode.Gradient;
+            this.favoritesToolStripMenuItem = NewMenu("F&avorites");
+            this.addToFavoritesToolStripMenuItem = NewItem(favoritesToolStripMenuItem, "&Add to Favorites", Keys.None, this.addToFavoritesToolStripMenuItem_Click);
+            this.favoritesToolStripMenuItem.DropDownItems.Add(new ToolStripSeparator());
             this.gradient3DToolStripMenuItem.Tag = FractalColorMode.Gradient3D;
             this.panel2 = new System.Windows.Forms.Panel();
             this.lblHue = new System.Windows.Forms.Label();
@@ -434,6 +472,148 @@ namespace FractalGenerator
             Render();
         }
 
+        /// <summary>
+        /// Reads a settings file: all of it (mode 0), which also makes it the current file, only its
+        /// place and parameters (mode 1) or only its style and gradient (mode 2).
+        /// </summary>
+        internal void OpenSettings(string path, int mode)
+        {
+            FractalSettings settings = FractalSet.GetSettings(path);
+            if (settings == null)
+            {
+                MessageBox.Show(this, path + " is not a fractal settings file.", Settings.FRACTAL_NAME_VERSION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+            fractal.ReadSettings(settings, mode);
+            if (mode == 0)
+            {
+                fractal.filename = path;
+                SetTitle();
+                AddRecentFile(path);
+            }
+            UpdateControls();
+            if (mode == 2)
+            {
+                Recolor(false);
+            }
+            else
+            {
+                Render();
+            }
+        }
+
+        internal void SaveSettings(string path)
+        {
+            fractal.SaveSettings(path);
+            fractal.filename = path;
+            SetTitle();
+            AddRecentFile(path);
+        }
+
+        private void AddRecentFile(string path)
+        {
+            recentFiles.Add(new MostRecentFile(path));
+            ShowRecentFiles();
+        }
+
+        /// <summary>
+        /// Lists the recent files, newest first, at the end of the File menu, and keeps them in the
+        /// settings.
+        /// </summary>
+        private void ShowRecentFiles()
+        {
+            int first = fileToolStripMenuItem.DropDownItems.IndexOf(recentFilesSeparator) + 1;
+            while (fileToolStripMenuItem.DropDownItems.Count > first)
+            {
+                fileToolStripMenuItem.DropDownItems.RemoveAt(first);
+            }
+            MostRecentFile[] files = recentFiles.GetFileList();
+            for (int i = files.Length - 1; i >= 0; i--)
+            {
+                ToolStripMenuItem item = new ToolStripMenuItem((files.Length - i).ToString() + " " + files[i].FileName, null, this.recentFileToolStripMenuItem_Click);
+                item.Tag = files[i].FileName;
+                fileToolStripMenuItem.DropDownItems.Add(item);
+            }
+            recentFilesSeparator.Visible = files.Length > 0;
+
+            for (int i = 0; i < recentFiles.MaxCount; i++)
+            {
+                if (i < files.Length)
+                {
+                    Settings.SetString(KEY_RECENT_FILE + i.ToString(), files[i].FileName);
+                }
+                else
+                {
+                    Settings.Delete(KEY_RECENT_FILE + i.ToString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Lists every settings file of the favourites folder by its name.
+        /// </summary>
+        private void LoadFavorites()
+        {
+            while (favoritesToolStripMenuItem.DropDownItems.Count > 2)
+            {
+                favoritesToolStripMenuItem.DropDownItems.RemoveAt(2);
+            }
+            if (!Directory.Exists(favoritesFolder))
+            {
+                return;
+            }
+            string[] files = Directory.GetFiles(favoritesFolder);
+            Array.Sort(files);
+            foreach (string path in files)
+            {
+                FractalSettings settings = FractalSet.GetSettings(path);
+                if (settings != null)
+                {
+                    ToolStripMenuItem item = new ToolStripMenuItem(settings.Name, null, this.favoriteToolStripMenuItem_Click);
+                    item.Tag = new Favorite(settings, path);
+                    favoritesToolStripMenuItem.DropDownItems.Add(item);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves the view into the favourites folder under the current file's name, else as
+        /// "Favorite" and the first free number.
+        /// </summary>
+        internal void AddToFavorites()
+        {
+            Directory.CreateDirectory(favoritesFolder);
+            string name = Path.GetFileNameWithoutExtension(fractal.filename);
+            for (int n = 1; name == ""; n++)
+            {
+                if (!File.Exists(Path.Combine(favoritesFolder, "Favorite" + n.ToString() + FRACTAL_EXTENSION)))
+                {
+                    name = "Favorite" + n.ToString();
+                }
+            }
+            fractal.SaveSettings(Path.Combine(favoritesFolder, name + FRACTAL_EXTENSION), name);
+            LoadFavorites();
+        }
+
+        /// <summary>
+        /// Makes the settings files open with this program; a registry failure is passed over.
+        /// </summary>
+        private void Associate()
+        {
+            try
+            {
+                AssociationManager manager = new AssociationManager();
+                string[] extensions = manager.CheckAssociation(PROG_ID, FRACTAL_EXTENSION);
+                if (extensions.Length > 0)
+                {
+                    manager.Associate(PROG_ID, "\"" + Application.ExecutablePath + "\" \"%1\"", extensions);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         void FractalForm_Shown(object sender, System.EventArgs e)
         {
             Render();
@@ -599,6 +779,87 @@ namespace FractalGenerator
         {
             fractal.linearGradient.SetPosition(colorBlendPicker1.P1, colorBlendPicker1.GetPosition(colorBlendPicker1.P1));
             Recolor(true);
+        }
+
+        void openToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            string path = Util.OpenFile(fractal.filename, false);
+            if (path != "")
+            {
+                OpenSettings(path, 0);
+            }
+        }
+
+        void openColorsToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            string path = Util.OpenFile(fractal.filename, false);
+            if (path != "")
+            {
+                OpenSettings(path, 2);
+            }
+        }
+
+        void openLocationToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            string path = Util.OpenFile(fractal.filename, false);
+            if (path != "")
+            {
+                OpenSettings(path, 1);
+            }
+        }
+
+        void saveToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            if (fractal.filename == "")
+            {
+                saveAsToolStripMenuItem_Click(sender, e);
+            }
+            else
+            {
+                SaveSettings(fractal.filename);
+            }
+        }
+
+        void saveAsToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            using (SaveFileDialog sd = new SaveFileDialog())
+            {
+                sd.Filter = "Fractal (*" + FRACTAL_EXTENSION + ")|*" + FRACTAL_EXTENSION + "|All Files (*.*)|*.*";
+                sd.DefaultExt = FRACTAL_EXTENSION;
+                sd.FileName = fractal.filename;
+                if (sd.ShowDialog(this) == DialogResult.OK)
+                {
+                    SaveSettings(sd.FileName);
+                }
+            }
+        }
+
+        void recentFileToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            string path = (string)((ToolStripMenuItem)sender).Tag;
+            if (File.Exists(path))
+            {
+                OpenSettings(path, 0);
+            }
+            else
+            {
+                recentFiles.Remove(path);
+                ShowRecentFiles();
+                MessageBox.Show(this, path + " no longer exists.", Settings.FRACTAL_NAME_VERSION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        void addToFavoritesToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            AddToFavorites();
+        }
+
+        void favoriteToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            Favorite favorite = (Favorite)((ToolStripMenuItem)sender).Tag;
+            fractal.ReadSettings(favorite.settings, 0);
+            UpdateControls();
+            Render();
         }
     } // Class
 }
