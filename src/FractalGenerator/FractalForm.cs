@@ -22,6 +22,7 @@ namespace FractalGenerator
         private const string FRACTAL_EXTENSION = ".fractal";
         private const string PROG_ID = "FractalGenerator.Settings";
         private const string KEY_RECENT_FILE = "Recent File ";
+        private const int JPEG_QUALITY = 90;
 
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.Panel panel1;
@@ -32,6 +33,7 @@ namespace FractalGenerator
         private System.Windows.Forms.ToolStripMenuItem openLocationToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem saveToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem saveAsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem saveImageToolStripMenuItem;
         private System.Windows.Forms.ToolStripSeparator recentFilesSeparator;
         internal System.Windows.Forms.ToolStripMenuItem favoritesToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem addToFavoritesToolStripMenuItem;
@@ -131,6 +133,7 @@ namespace FractalGenerator
             this.openLocationToolStripMenuItem = NewItem(fileToolStripMenuItem, "Open &Location...", Keys.None, this.openLocationToolStripMenuItem_Click);
             this.saveToolStripMenuItem = NewItem(fileToolStripMenuItem, "&Save", Keys.Control | Keys.S, this.saveToolStripMenuItem_Click);
             this.saveAsToolStripMenuItem = NewItem(fileToolStripMenuItem, "Save &As...", Keys.None, this.saveAsToolStripMenuItem_Click);
+            this.saveImageToolStripMenuItem = NewItem(fileToolStripMenuItem, "Save &Image...", Keys.None, this.saveImageToolStripMenuItem_Click);
             this.recentFilesSeparator = new System.Windows.Forms.ToolStripSeparator();
             this.fileToolStripMenuItem.DropDownItems.Add(this.recentFilesSeparator);
             this.viewToolStripMenuItem = NewMenu("&View");
@@ -510,6 +513,16 @@ namespace FractalGenerator
             AddRecentFile(path);
         }
 
+        /// <summary>
+        /// Writes the picture in the format that the last three letters of the extension name.
+        /// </summary>
+        internal void SaveImage(string path)
+        {
+            GIFQuality quality = new GIFQuality();
+            string extension = Path.GetExtension(path);
+            MyImage.Save(bitmap, path, extension.Substring(Math.Max(0, extension.Length - 3)), JPEG_QUALITY, quality.Threshold, quality.Dithering);
+        }
+
         private void AddRecentFile(string path)
         {
             recentFiles.Add(new MostRecentFile(path));
@@ -830,6 +843,20 @@ namespace FractalGenerator
                 if (sd.ShowDialog(this) == DialogResult.OK)
                 {
                     SaveSettings(sd.FileName);
+                }
+            }
+        }
+
+        void saveImageToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            using (SaveFileDialog sd = new SaveFileDialog())
+            {
+                sd.Filter = "PNG (*.png)|*.png|JPEG (*.jpg)|*.jpg|GIF (*.gif)|*.gif|TIFF (*.tif)|*.tif|BMP (*.bmp)|*.bmp";
+                sd.DefaultExt = "png";
+                sd.FileName = Path.GetFileNameWithoutExtension(fractal.filename);
+                if (sd.ShowDialog(this) == DialogResult.OK)
+                {
+                    SaveImage(sd.FileName);
                 }
             }
         }
