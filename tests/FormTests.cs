@@ -10,11 +10,22 @@ using Xunit;
 
 public class FormTests
 {
-    // Shows the main window and waits for its first render
+    // Presses a button of the dialog
+    internal static void Press(Form dialog, string text)
+    {
+        foreach (Control c in dialog.Controls)
+            if (c is Button && c.Text == text)
+                ((Button)c).PerformClick();
+    }
+
+    // Shows the main window, skips the registration that it asks for, and waits for its first
+    // render
     internal static FractalForm Start(params string[] args)
     {
         FractalForm form = new FractalForm(args);
+        Func<string> registration = Answer(f => Press(f, "Skip"));
         form.Show();
+        Assert.Equal("Registration", registration());
         DateTime end = DateTime.Now.AddSeconds(60);
         while (form.fractal.hisIndex < 0 && DateTime.Now < end)
             Application.DoEvents();

@@ -187,7 +187,25 @@ namespace FractalGenerator
 
         void btnOK_Click(object sender, System.EventArgs e)
         {
+            if (!Store())
+            {
+                MessageBox.Show(this, "The registration is not valid.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
             Close();
+        }
+
+        /// <summary>
+        /// Stores the name and key when the name is not empty and the key is valid.
+        /// </summary>
+        internal bool Store()
+        {
+            if (Naam.Trim() == "" || !new Registration().ValidRegKey(Code))
+            {
+                return false;
+            }
+            Settings.SetString(Settings.KEY_REGISTRATIONNAME, Naam);
+            Settings.SetString(Settings.KEY_REGISTRATIONKEY, Code);
+            return true;
         }
 
         void btnCancel_Click(object sender, System.EventArgs e)

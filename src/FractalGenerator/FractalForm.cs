@@ -37,6 +37,8 @@ namespace FractalGenerator
         private System.Windows.Forms.ToolStripSeparator recentFilesSeparator;
         internal System.Windows.Forms.ToolStripMenuItem favoritesToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem addToFavoritesToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem registerToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem viewToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem zoomOutToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem backToolStripMenuItem;
@@ -160,6 +162,8 @@ namespace FractalGenerator
             this.favoritesToolStripMenuItem = NewMenu("F&avorites");
             this.addToFavoritesToolStripMenuItem = NewItem(favoritesToolStripMenuItem, "&Add to Favorites", Keys.None, this.addToFavoritesToolStripMenuItem_Click);
             this.favoritesToolStripMenuItem.DropDownItems.Add(new ToolStripSeparator());
+            this.helpToolStripMenuItem = NewMenu("&Help");
+            this.registerToolStripMenuItem = NewItem(helpToolStripMenuItem, "&Register...", Keys.None, this.registerToolStripMenuItem_Click);
             this.gradient3DToolStripMenuItem.Tag = FractalColorMode.Gradient3D;
             this.panel2 = new System.Windows.Forms.Panel();
             this.lblHue = new System.Windows.Forms.Label();
@@ -299,6 +303,7 @@ namespace FractalGenerator
             this.Name = "FractalForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = Settings.FRACTAL_NAME_VERSION;
+            this.Load += new System.EventHandler(this.FractalForm_Load);
             this.Shown += new System.EventHandler(this.FractalForm_Shown);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.panel1.ResumeLayout(false);
@@ -627,6 +632,27 @@ namespace FractalGenerator
             }
         }
 
+        /// <summary>
+        /// Asks for the name and key; FormSignUp stores them when they are valid.
+        /// </summary>
+        private void ShowRegistration()
+        {
+            using (FormSignUp form = new FormSignUp(Settings.GetInt32(Settings.KEY_LANGUAGE, Settings.LANGUAGE)))
+            {
+                form.Naam = Settings.GetString(Settings.KEY_REGISTRATIONNAME, "");
+                form.Code = Settings.GetString(Settings.KEY_REGISTRATIONKEY, "");
+                form.ShowDialog(this);
+            }
+        }
+
+        void FractalForm_Load(object sender, System.EventArgs e)
+        {
+            if (!new Registration().ValidRegKey(Settings.GetString(Settings.KEY_REGISTRATIONKEY, "")))
+            {
+                ShowRegistration();
+            }
+        }
+
         void FractalForm_Shown(object sender, System.EventArgs e)
         {
             Render();
@@ -874,6 +900,11 @@ namespace FractalGenerator
                 ShowRecentFiles();
                 MessageBox.Show(this, path + " no longer exists.", Settings.FRACTAL_NAME_VERSION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
+        }
+
+        void registerToolStripMenuItem_Click(object sender, System.EventArgs e)
+        {
+            ShowRegistration();
         }
 
         void addToFavoritesToolStripMenuItem_Click(object sender, System.EventArgs e)
