@@ -51,16 +51,16 @@ namespace FractalGenerator
         private System.Windows.Forms.ToolStripMenuItem hue3DToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem gradientToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem gradient3DToolStripMenuItem;
-        internal System.Windows.Forms.ToolStripMenuItem randomColorsToolStripMenuItem;
-        internal System.Windows.Forms.ToolStripMenuItem randomPositionsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem randomColorsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem randomPositionsToolStripMenuItem;
         internal System.Windows.Forms.ToolStripMenuItem randomGradientToolStripMenuItem;
-        internal System.Windows.Forms.ToolStripMenuItem resetPositionsToolStripMenuItem;
-        internal System.Windows.Forms.ToolStripMenuItem alternatingToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem resetPositionsToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem alternatingToolStripMenuItem;
         private System.Windows.Forms.Panel panel2;
         private System.Windows.Forms.Label lblHue;
         internal Controls.MyTrackbar trackHue;
         private System.Windows.Forms.Label lblIterations;
-        internal Controls.MyTrackbar trackIterations;
+        private Controls.MyTrackbar trackIterations;
         private System.Windows.Forms.Label lblColors;
         internal Controls.MyTrackbar trackColors;
         private System.Windows.Forms.Label lblGradient;
@@ -91,8 +91,8 @@ namespace FractalGenerator
         {
             InitializeComponent();
 
-            // Opaque, since libgdiplus draws a bitmap that was cleared transparent as transparent after
-            // Apply writes it
+            // Opaque, since libgdiplus keeps drawing a bitmap that was cleared transparent as
+            // transparent after Apply writes it
             bitmap = MyImage.NewImage(IMAGE_WIDTH, IMAGE_HEIGHT, Color.Black, Settings.DEFAULT_RESOLUTION, Settings.DEFAULT_RESOLUTION);
             fractal = NewFractal(Settings.GetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT));
             if (args.Length > 0)
@@ -341,7 +341,7 @@ namespace FractalGenerator
         }
 
         /// <summary>
-        /// Shows the fractal's values in the menu checks.
+        /// Shows the fractal's values in the menu checks, the trackbars and the gradient editor.
         /// </summary>
         private void UpdateControls()
         {
@@ -507,6 +507,15 @@ namespace FractalGenerator
             else
             {
                 Render();
+            }
+        }
+
+        private void OpenPicked(int mode)
+        {
+            string path = Util.OpenFile(fractal.filename, false);
+            if (path != "")
+            {
+                OpenSettings(path, mode);
             }
         }
 
@@ -822,29 +831,17 @@ namespace FractalGenerator
 
         void openToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            string path = Util.OpenFile(fractal.filename, false);
-            if (path != "")
-            {
-                OpenSettings(path, 0);
-            }
+            OpenPicked(0);
         }
 
         void openColorsToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            string path = Util.OpenFile(fractal.filename, false);
-            if (path != "")
-            {
-                OpenSettings(path, 2);
-            }
+            OpenPicked(2);
         }
 
         void openLocationToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
-            string path = Util.OpenFile(fractal.filename, false);
-            if (path != "")
-            {
-                OpenSettings(path, 1);
-            }
+            OpenPicked(1);
         }
 
         void saveToolStripMenuItem_Click(object sender, System.EventArgs e)
