@@ -95,7 +95,7 @@ namespace FractalGenerator
             // transparent after Apply writes it
             bitmap = MyImage.NewImage(IMAGE_WIDTH, IMAGE_HEIGHT, Color.Black, Settings.DEFAULT_RESOLUTION, Settings.DEFAULT_RESOLUTION);
             fractal = NewFractal(Settings.GetString(Settings.KEY_FRACTAL_TYPE, Settings.KEY_MANDELBROT));
-            if (args.Length > 0)
+            if (args.Length > 0 && FractalSet.GetSettings(args[0]) != null)
             {
                 fractal.ReadSettings(args[0]);
                 fractal.filename = args[0];
