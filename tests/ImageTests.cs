@@ -18,6 +18,8 @@ public class ImageTests
         string path = FormTests.TempFile(extension);
         using (FractalForm form = FormTests.Start())
         {
+            // A folder that does not exist is an error, not a silent success
+            Assert.ThrowsAny<Exception>(() => form.SaveImage(Path.Combine(path, "picture" + extension)));
             form.SaveImage(path);
             Color inside = form.bitmap.GetPixel(700, 300);
             Color outside = form.bitmap.GetPixel(10, 10);
@@ -75,6 +77,12 @@ public class ImageTests
         Bitmap gray = MyImage.NewGrayscaleImage(4, 4);
         Assert.True(MyImage.IsGrayscale(gray));
         Assert.False(MyImage.IsGrayscale(wide));
+        // An 8-bit picture whose palette has only 16 entries, grey as far as they go
+        ColorPalette palette = new Bitmap(1, 1, PixelFormat.Format4bppIndexed).Palette;
+        for (int i = 0; i < 16; i++)
+            palette.Entries[i] = Color.FromArgb(i, i, i);
+        gray.Palette = palette;
+        Assert.False(MyImage.IsGrayscale(gray));
 
         MyImage.Clear(wide, new Rectangle(10, 20, 5, 5), Color.Lime);
         Assert.Equal(Color.Lime.ToArgb(), wide.GetPixel(14, 24).ToArgb());

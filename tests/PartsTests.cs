@@ -179,6 +179,7 @@ public class PartsTests
     {
         MCGradient g = new MCGradient();
         g.Count = 0;
+        g.Count = 1;
         g.Count = MCGradient.MAX_COLORS + 1;
         Assert.Equal(8, g.Count);
         Assert.Equal(0f, g.GetPosition(0));
@@ -222,6 +223,7 @@ public class PartsTests
         Assert.Equal(orange.ToArgb(), ColorSpaceConverter.HSL2RGB(hsl).ToArgb());
         hsl.H = 1.5;
         Assert.Equal(Color.Black.ToArgb(), ColorSpaceConverter.HSL2RGB(hsl).ToArgb());
+        Assert.Equal(Color.Black.ToArgb(), ColorSpaceConverter.SetHue(Color.Red, -0.1).ToArgb());
 
         CMYK cmyk = ColorSpaceConverter.RGB2CMYK(Color.Red);
         Assert.Equal(new[] { 0.0, 1, 1, 0 }, new[] { cmyk.C, cmyk.M, cmyk.Y, cmyk.K });

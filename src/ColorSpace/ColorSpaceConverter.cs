@@ -111,7 +111,12 @@ namespace ColorSpace
             int min = Round((1.0 - hsl.S) * (hsl.L / 1) * 255);
             double hueFactor = (double)(L - min) / 255;
 
-            if ((hsl.H >= 0 && hsl.H <= 1.0 / 6.0))
+            if (hsl.H < 0)
+            {
+                // Negative H yields black, as H above 1 does below.
+                return Color.FromArgb(0, 0, 0);
+            }
+            else if (hsl.H <= 1.0 / 6.0)
             {
                 v = Round((hsl.H - 0.0) * hueFactor * 1530F + min);
                 return Color.FromArgb(L, v, min);
@@ -143,7 +148,7 @@ namespace ColorSpace
             }
             else
             {
-                // Negative H or H above 1 yields black.
+                // H above 1 yields black.
                 return Color.FromArgb(0, 0, 0);
             }
 

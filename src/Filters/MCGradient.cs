@@ -130,8 +130,8 @@ namespace Filters
         }
 
         /// <summary>
-        /// Rebuilds the working arrays from the first `value` stops. Values outside 1..MAX_COLORS
-        /// are ignored, and the old Count is kept.
+        /// Rebuilds the working arrays from the first `value` stops. Values outside
+        /// MIN_COLORS..MAX_COLORS are ignored, and the old Count is kept.
         /// </summary>
         public int Count
         {
@@ -141,7 +141,7 @@ namespace Filters
             }
             set
             {
-                if ((value > 0) && (value <= MAX_COLORS))
+                if ((value >= MIN_COLORS) && (value <= MAX_COLORS))
                 {
                     count = value;
                     if (colors != null) colors = null;

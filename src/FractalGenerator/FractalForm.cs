@@ -528,7 +528,8 @@ namespace FractalGenerator
         }
 
         /// <summary>
-        /// Writes the picture in the format that the last three letters of the extension name.
+        /// Writes the picture in the format that the last three letters of the extension name; an
+        /// error in writing is passed on.
         /// </summary>
         internal void SaveImage(string path)
         {
@@ -879,7 +880,14 @@ namespace FractalGenerator
                 sd.FileName = Path.GetFileNameWithoutExtension(fractal.filename);
                 if (sd.ShowDialog(this) == DialogResult.OK)
                 {
-                    SaveImage(sd.FileName);
+                    try
+                    {
+                        SaveImage(sd.FileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(this, sd.FileName + " could not be saved: " + ex.Message, Settings.FRACTAL_NAME_VERSION, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    }
                 }
             }
         }

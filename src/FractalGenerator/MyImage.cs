@@ -12,13 +12,14 @@ namespace FractalGenerator
 			
 			bool gray = false;
 			if (bmp.PixelFormat == PixelFormat.Format8bppIndexed) {
-				gray = true;
 				ColorPalette palette = bmp.Palette;
+				// A palette of fewer than 256 entries is not the grayscale one.
+				gray = palette.Entries.Length == 256;
 				{
 					int i = 0;
 					// An 8-bit image counts as grayscale only when every entry i equals (i,i,i),
 					// in that exact order.
-					for ( ; i < 256; i++) {
+					for ( ; gray && i < 256; i++) {
 						Color dispPal = palette.Entries[i];
 						if ( (dispPal.R != i) || (dispPal.G != i)
 						|| (dispPal.B != i)) {
@@ -423,42 +424,40 @@ namespace FractalGenerator
 			if (bm == null) {
 				return;
 			}
-			try {
-				// The format is matched as an uppercase three-letter extension, so "jpeg" arrives
-				// as "PEG" and "tiff" as "IFF"; any unknown value is saved as BMP.
-				switch (format.ToUpper()) {
-				case "JPG":
-				case "JIF":
-				case "JPE":
-				case "PEG": 
-					ImageCodecInfo icf = GetImageCodecInfo(ImageFormat.Jpeg);
-					EncoderParameters eps = new EncoderParameters(1);
-					// Quality must be passed as a long for the JPEG encoder to accept it.
-					EncoderParameter ep = new EncoderParameter(Encoder.Quality, (long) quality);
-					eps.Param[0] = ep;
-					bm.Save(name, icf, eps);
-					break;
-				case "GIF":
-					GIFQuality gq = new GIFQuality(threshold, dithering);
-					using (Bitmap img = gq.Apply(bm)) {
-						img.Save(name, ImageFormat.Gif);
-					}
-					break;
-				case "PNG":
-					bm.Save(name, ImageFormat.Png);
-					break;
-				case "TIF":
-				case "IFF":
-					bm.Save(name, ImageFormat.Tiff);
-					break;
-				case "WMF":
-					bm.Save(name, ImageFormat.Wmf);
-					break;
-				default: 
-					bm.Save(name, ImageFormat.Bmp);
-					break;
+			// The format is matched as an uppercase three-letter extension, so "jpeg" arrives
+			// as "PEG" and "tiff" as "IFF"; any unknown value is saved as BMP.
+			switch (format.ToUpper()) {
+			case "JPG":
+			case "JIF":
+			case "JPE":
+			case "PEG": 
+				ImageCodecInfo icf = GetImageCodecInfo(ImageFormat.Jpeg);
+				EncoderParameters eps = new EncoderParameters(1);
+				// Quality must be passed as a long for the JPEG encoder to accept it.
+				EncoderParameter ep = new EncoderParameter(Encoder.Quality, (long) quality);
+				eps.Param[0] = ep;
+				bm.Save(name, icf, eps);
+				break;
+			case "GIF":
+				GIFQuality gq = new GIFQuality(threshold, dithering);
+				using (Bitmap img = gq.Apply(bm)) {
+					img.Save(name, ImageFormat.Gif);
 				}
-			} catch {}
+				break;
+			case "PNG":
+				bm.Save(name, ImageFormat.Png);
+				break;
+			case "TIF":
+			case "IFF":
+				bm.Save(name, ImageFormat.Tiff);
+				break;
+			case "WMF":
+				bm.Save(name, ImageFormat.Wmf);
+				break;
+			default: 
+				bm.Save(name, ImageFormat.Bmp);
+				break;
+			}
 		}
 	}
 }
