@@ -180,9 +180,11 @@ namespace FractalGenerator {
                 str = GetString(key);
                 bytCodeImage = Convert.FromBase64String(str);
                 m = new MemoryStream(bytCodeImage);
-                img = Image.FromStream(m);
-                // GDI+ may need the source stream for the lifetime of the image; closing it here
-                // can make later use of img fail.
+                // GDI+ may need the source stream for the lifetime of an image read from it, so a
+                // copy is returned and the stream can be closed.
+                using (Image stored = Image.FromStream(m)) {
+                    img = new Bitmap(stored);
+                }
                 m.Close();
                 return img;
             }

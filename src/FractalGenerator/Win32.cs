@@ -9,7 +9,7 @@ namespace FractalGenerator
 	/// </summary>
 	internal class Win32
 	{
-		[DllImport( "ntdll.dll" )]
+		[DllImport( "ntdll.dll", CallingConvention = CallingConvention.Cdecl )]
 		public unsafe static extern System.IntPtr memcpy( System.IntPtr dst, System.IntPtr src, Int32 count );
 
 		/// <summary>
@@ -18,10 +18,10 @@ namespace FractalGenerator
 		/// <param name="dst">destination pointer</param>
 		/// <param name="src">source pointer</param>
 		/// <param name="count">number of bytes to copy</param>
-		[DllImport( "ntdll.dll" )]
+		[DllImport( "ntdll.dll", CallingConvention = CallingConvention.Cdecl )]
 		public unsafe static extern byte *memcpy( byte *dst, byte *src, Int32 count );
 
-		[DllImport( "ntdll.dll" )]
+		[DllImport( "ntdll.dll", CallingConvention = CallingConvention.Cdecl )]
 		public unsafe static extern System.IntPtr memset( System.IntPtr dst, int filler, Int32 count );
 	}
 }
