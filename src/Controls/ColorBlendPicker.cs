@@ -132,6 +132,8 @@ namespace Controls
             if(disposing)
             {
                 if (arrow!=null) arrow.Dispose();
+                dlg.Dispose();
+                font6.Dispose();
 
                 if (components != null)
                 {
@@ -480,7 +482,7 @@ namespace Controls
                             trackMode--;
                             p1--;
                             p2 = p1 + 1;
-                            ColorChanged(this, new EventArgs());
+                            if (ColorChanged != null) ColorChanged(this, new EventArgs());
                         }
                         else if (p1 < count - 2 && position > positions[p1 + 1])
                         {
@@ -492,7 +494,7 @@ namespace Controls
                             trackMode++;
                             p1++;
                             p2 = p1 - 1;
-                            ColorChanged(this, new EventArgs());
+                            if (ColorChanged != null) ColorChanged(this, new EventArgs());
                         }
 
                         if (positions[p1] != position)

@@ -187,6 +187,7 @@ namespace Controls
             set
             {
                 div = value;
+                MyTrackbar_Load(this, EventArgs.Empty);
             }
         }
 
@@ -200,6 +201,7 @@ namespace Controls
             set
             {
                 mul = value;
+                MyTrackbar_Load(this, EventArgs.Empty);
             }
         }
 

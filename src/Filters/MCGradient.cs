@@ -207,9 +207,8 @@ namespace Filters
             {
                 // The colour's alpha is dropped, so the stop is always opaque.
                 COLORS[index] = Color.FromArgb(color.R, color.G, color.B);
-                // If index is Count or more, this throws and is swallowed, but COLORS has already
-                // been updated.
-                colors[index] = COLORS[index];
+                // A stop past Count is only stored, for when Count grows.
+                if (index < count) colors[index] = COLORS[index];
 
                 if (alternating)
                 {
@@ -441,12 +440,12 @@ namespace Filters
         /// The caller owns the returned brush and must dispose it. The working arrays are handed to
         /// the blend as they are, not copied.
         /// </summary>
-        public Brush GetGradientBrush(RectangleF rect)
+        public Brush GetGradientBrush(RectangleF rect, float angle = 0.0f)
         {
             ColorBlend blend = new ColorBlend(count);
             blend.Colors = colors;
             blend.Positions = positions;
-            LinearGradientBrush br = new LinearGradientBrush(rect, colors[0], colors[count - 1], 0.0f);
+            LinearGradientBrush br = new LinearGradientBrush(rect, colors[0], colors[count - 1], angle);
             br.InterpolationColors = blend;
             return br;
         }
@@ -469,7 +468,7 @@ namespace Filters
 
         public void Draw(Graphics g, RectangleF layoutRectangle, GraphicsPath layoutGraphicsPath, float rotationAngle)
         {
-            Brush br = GetGradientBrush(layoutRectangle);
+            Brush br = GetGradientBrush(layoutRectangle, rotationAngle);
             if (layoutGraphicsPath == null)
                 g.FillRectangle(br, layoutRectangle);
             else

@@ -47,8 +47,9 @@ namespace FractalGenerator
 
 		public static Bitmap FromResource(System.Reflection.Assembly assembly, string name) {
 			try {
-				System.IO.Stream stream = assembly.GetManifestResourceStream(name);
-				return FromStream(stream);
+				using (System.IO.Stream stream = assembly.GetManifestResourceStream(name)) {
+					return FromStream(stream);
+				}
 			} catch {}
 			return null;
 		}
@@ -130,7 +131,13 @@ namespace FractalGenerator
 				g.DrawImage(srcImg, 0, 0, width, height);
 				g.Dispose();
 				g = null;
-			} catch {}
+			} catch {
+				// Graphics cannot draw into an indexed format, so the blank bitmap is dropped.
+				if (bm != null) {
+					bm.Dispose();
+					bm = null;
+				}
+			}
 			
 			//二番目の方法
 			if (bm == null) {

@@ -107,7 +107,7 @@ namespace FractalGenerator {
 				dir = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 			}
 			if (!Directory.Exists(dir)) {
-				dir = "C:";
+				dir = @"C:\";
 			}
 			return dir;
 		}

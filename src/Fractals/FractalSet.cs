@@ -675,12 +675,12 @@ namespace Fractals
 			try
 			{
 				XmlSerializer serializer = new XmlSerializer( typeof( FractalSettings ) );
-				// The reader is not closed when deserialization throws; the catch returns null.
-				TextReader reader = new StreamReader( pathname );
-				// Read doc & close file
-				FractalSettings settings = (FractalSettings) serializer.Deserialize( reader );
-				reader.Close( );
-				return settings;
+				// The reader is closed whether or not deserialization throws; the catch returns null.
+				using ( TextReader reader = new StreamReader( pathname ) )
+				{
+					// Read doc & close file
+					return (FractalSettings) serializer.Deserialize( reader );
+				}
 			}
 			catch{}
 			return null;
@@ -765,11 +765,12 @@ namespace Fractals
 			FractalSettings settings = CreateSettings( name );
 
 			XmlSerializer serializer	= new XmlSerializer( typeof( FractalSettings ) );
-			TextWriter textWriter		= new StreamWriter( pathname );
-			// Write Document
-			serializer.Serialize( textWriter, settings );
-			// Close file
-			textWriter.Close( );
+			// The file is closed even when serializing throws
+			using ( TextWriter textWriter = new StreamWriter( pathname ) )
+			{
+				// Write Document
+				serializer.Serialize( textWriter, settings );
+			}
 		}
 	}
 }
