@@ -196,7 +196,7 @@ public class FormTests
             AssertShows(form);
 
             form.randomGradientToolStripMenuItem.PerformClick();
-            Assert.Equal(gradient.Count, picker.W);
+            Assert.Equal(gradient.Count, picker.Count);
             Assert.Equal(gradient.Count, form.trackColors.Value);
             for (int i = 0; i < gradient.Count; i++)
             {
@@ -212,7 +212,7 @@ public class FormTests
             form.Back(-1);
             Assert.Equal(8, form.fractal.linearGradient.Count);
             Assert.Equal(8, form.trackColors.Value);
-            Assert.Equal(8, picker.W);
+            Assert.Equal(8, picker.Count);
         }
     }
 

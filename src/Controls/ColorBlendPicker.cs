@@ -28,7 +28,7 @@ namespace Controls
         private int p2 = -1;
 
         /// <summary>
-        /// Sized for the maximum so W can grow without reallocating; only the first count entries
+        /// Sized for the maximum so Count can grow without reallocating; only the first count entries
         /// are shown.
         /// </summary>
         private Color[] colors = new Color[MAX_COUNT];
@@ -72,7 +72,7 @@ namespace Controls
         /// a changed value.
         /// </summary>
         [DefaultValue(2)]
-        public int W
+        public int Count
         {
             get { return count; }
             set

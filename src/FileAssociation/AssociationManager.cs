@@ -5,19 +5,19 @@ namespace FileAssociation
     class AssociationManager
     {
         /// <summary>
-        /// Despite the local name, this returns the extensions that are missing or point to a
-        /// different ProgID, that is, the ones that still need to be associated.
+        /// Returns the extensions that are missing or point to a different ProgID, that is, the
+        /// ones that still need to be associated.
         /// </summary>
         public string[] CheckAssociation(string progId, params string[] extensions)
         {
-            List<string> Associated = new List<string>();
+            List<string> notAssociated = new List<string>();
             foreach (string extName in extensions)
             {
                 FileAssociationInfo inf = new FileAssociationInfo(extName);
                 if (!inf.Exists || inf.ProgID != progId)
-                    Associated.Add(extName);
+                    notAssociated.Add(extName);
             }
-            return Associated.ToArray();
+            return notAssociated.ToArray();
         }
         /// <summary>
         /// Points each extension at progId, then makes sure the program entry exists with an "open"

@@ -11,7 +11,7 @@ namespace Filters
     public sealed class FilterIO
     {
         /// <summary>
-        /// Reads "R,G,B", as written by SaveColor1.
+        /// Reads "R,G,B", as written by SaveColor.
         /// </summary>
         public static Color StringToColor(string s)
         {
@@ -20,12 +20,12 @@ namespace Filters
                 int.Parse(rgb[1], NumberFormatInfo.InvariantInfo), int.Parse(rgb[2], NumberFormatInfo.InvariantInfo));
         }
 
-        public string SaveColor1(Color color)
+        public string SaveColor(Color color)
         {
             return color.R.ToString() + "," + color.G.ToString() + "," + color.B.ToString();
         }
 
-        public string SaveFloat1(float value, int decimals)
+        public string SaveFloat(float value, int decimals)
         {
             return value.ToString("F" + decimals.ToString(), NumberFormatInfo.InvariantInfo);
         }

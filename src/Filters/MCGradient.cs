@@ -91,9 +91,9 @@ namespace Filters
             try
             {
                 for (int i = 0; i < MAX_COLORS; i++)
-                    s = s + fio.SaveColor1(COLORS[i]) + c;
+                    s = s + fio.SaveColor(COLORS[i]) + c;
                 for (int i = 0; i < MAX_COLORS; i++)
-                    s = s + fio.SaveFloat1(POSITIONS[i], 4) + c;
+                    s = s + fio.SaveFloat(POSITIONS[i], 4) + c;
                 s = s + Count.ToString() + c;
                 s = s + Alternating.ToString();
             }

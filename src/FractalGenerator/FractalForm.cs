@@ -358,7 +358,7 @@ namespace FractalGenerator
             trackIterations.Value = fractal.Iterations;
             trackColors.Value = fractal.linearGradient.Count;
             MCGradient gradient = fractal.linearGradient;
-            colorBlendPicker1.W = gradient.Count;
+            colorBlendPicker1.Count = gradient.Count;
             for (int i = 0; i < gradient.Count; i++)
             {
                 colorBlendPicker1.SetColor(i, gradient.GetColor(i), gradient.GetPosition(i));

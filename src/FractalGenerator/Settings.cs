@@ -39,11 +39,11 @@ namespace FractalGenerator {
         /// null; a failure to create is rethrown.
         /// </summary>
         private static RegistryKey CreateSettingsKey(bool writable){
-            RegistryKey localMachine = Registry.CurrentUser;
+            RegistryKey currentUser = Registry.CurrentUser;
             RegistryKey registryKey = null;
             try{
                 
-                registryKey = localMachine.OpenSubKey(hkcuKey, writable);
+                registryKey = currentUser.OpenSubKey(hkcuKey, writable);
             }catch(System.Exception ){
                 registryKey = null;
             }
@@ -52,7 +52,7 @@ namespace FractalGenerator {
                 try{
                     // CreateSubKey returns a writable key, so a first read also creates the key
                     // and returns it open for writing.
-                    registryKey = localMachine.CreateSubKey(hkcuKey);
+                    registryKey = currentUser.CreateSubKey(hkcuKey);
                     
                 }catch(System.Exception){
                     throw;
