@@ -385,7 +385,7 @@ namespace Fractals
 				hisIndex--;
 				bm = GetHistory( );
 			}
-			else if ( ( count > 0 ) && ( hisIndex < 99 ) )
+			else if ( ( count > 0 ) && ( hisIndex < MAX_HIS - 1 ) )
 			{
 				hisIndex++;
 				bm = GetHistory( );
@@ -452,7 +452,7 @@ namespace Fractals
 				// shift from tail ( nothing to redo ) > not for print screen !!!
 				if ( hisIndex == MAX_HIS )
 				{
-					hisIndex = 99;
+					hisIndex = MAX_HIS - 1;
 					// Settings
 					if ( history[0] != null )
 					{
@@ -567,7 +567,7 @@ namespace Fractals
 			crColors = new Color[maxIter];
 
 			// create image with color gradient
-			Bitmap	bmColorMap = MyImage.NewImage( maxIter, 1, 180, 180 );
+			Bitmap	bmColorMap = MyImage.NewImage( maxIter, 1, Settings.DEFAULT_RESOLUTION, Settings.DEFAULT_RESOLUTION );
 
 			// apply linear gradient to image
 			Graphics cimg = Graphics.FromImage( bmColorMap );
