@@ -32,8 +32,7 @@ namespace ColorSpace
             // L must stay within [0,1]; above 1 a channel passes 255 and Color.FromArgb throws.
             HSL hsl = RGB2HSL(c);
             hsl.L = brightness;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         /// <summary>
@@ -46,8 +45,7 @@ namespace ColorSpace
             // The product must stay within [0,1]; a factor that pushes L above 1 makes
             // Color.FromArgb throw.
             hsl.L *= brightness;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         /// <summary>
@@ -58,8 +56,7 @@ namespace ColorSpace
         {
             HSL hsl = RGB2HSL(c);
             hsl.S = Saturation;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         /// <summary>
@@ -72,8 +69,7 @@ namespace ColorSpace
             // A result well above 1 can make min negative in HSL2RGB, and Color.FromArgb then
             // throws.
             hsl.S *= Saturation;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         /// <summary>
@@ -84,8 +80,7 @@ namespace ColorSpace
         {
             HSL hsl = RGB2HSL(c);
             hsl.H = Hue;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         /// <summary>
@@ -97,8 +92,7 @@ namespace ColorSpace
             HSL hsl = RGB2HSL(c);
             // A product outside [0,1] falls through to the black branch of HSL2RGB.
             hsl.H *= Hue;
-            Color target = HSL2RGB(hsl);
-            return target;
+            return HSL2RGB(hsl);
         }
 
         public static Color HSL2RGB(HSL hsl)
@@ -193,7 +187,7 @@ namespace ColorSpace
             }
             else
             {
-                hsl.S = ((double)n) / ((double)h);
+                hsl.S = (double)n / h;
             }
             double scale;
             if (n == 0)
@@ -203,7 +197,7 @@ namespace ColorSpace
             }
             else
             {
-                scale = 60.0 / (double)n;
+                scale = 60.0 / n;
             }
 
             // Ties go to red first, then green. Example: (255,153,0) gives scale 60/255 and H =
@@ -213,20 +207,20 @@ namespace ColorSpace
                 if (c.G < c.B)
                 {
                     // Adds 360 degrees so a negative red-sector angle wraps into [0,1).
-                    hsl.H = (double)(360.0 + scale * (c.G - c.B)) / 360.0;
+                    hsl.H = (360.0 + scale * (c.G - c.B)) / 360.0;
                 }
                 else
                 {
-                    hsl.H = (double)(0.0 + scale * (c.G - c.B)) / 360.0;
+                    hsl.H = (0.0 + scale * (c.G - c.B)) / 360.0;
                 }
             }
             else if (h == c.G)
             {
-                hsl.H = (double)(120.0 + scale * (c.B - c.R)) / 360.0;
+                hsl.H = (120.0 + scale * (c.B - c.R)) / 360.0;
             }
             else if (h == c.B)
             {
-                hsl.H = (double)(240.0 + scale * (c.R - c.G)) / 360.0;
+                hsl.H = (240.0 + scale * (c.R - c.G)) / 360.0;
             }
             else
             {
@@ -240,14 +234,14 @@ namespace ColorSpace
 
         public static CMYK RGB2CMYK(Color c)
         {
-            return RGB2CMYK((int)c.R, (int)c.G, (int)c.B);
+            return RGB2CMYK(c.R, c.G, c.B);
         }
 
         public static CMYK RGB2CMYK(int red, int green, int blue)
         {
-            double c = (double)(255 - red) / 255.0;
-            double m = (double)(255 - green) / 255.0;
-            double y = (double)(255 - blue) / 255.0;
+            double c = (255 - red) / 255.0;
+            double m = (255 - green) / 255.0;
+            double y = (255 - blue) / 255.0;
 
             double k = Math.Min(c, Math.Min(m, y));
 

@@ -213,7 +213,7 @@ namespace Controls
         {
             // With div 1 the box shows Value*mul, otherwise Value/div to one decimal; e.g. Value
             // 25 with div 10 shows "2.5". Multiplier is ignored when div is not 1.
-            this.txtValue.Text = div == 1 ? (mul * this.Value).ToString() : ((float)this.Value / (float)div).ToString("F1");
+            this.txtValue.Text = div == 1 ? (mul * this.Value).ToString() : ((float)this.Value / div).ToString("F1");
 
             if (ValueChanged!=null)
                 ValueChanged(this, new EventArgs());
@@ -221,7 +221,7 @@ namespace Controls
 
         private void MyTrackbar_Load(object sender, System.EventArgs e)
         {
-            txtValue.Text = div == 1 ? (mul * this.Value).ToString() : ((float)this.Value / (float)div).ToString("F1");
+            txtValue.Text = div == 1 ? (mul * this.Value).ToString() : ((float)this.Value / div).ToString("F1");
             ReSize();
         }
 

@@ -41,7 +41,7 @@ namespace Filters
             COLORS[7] = Color.FromArgb(0, 0, 128);
 
             // Spreads the 20 positions evenly, e.g. index 1 is 1/19, about 0.0526.
-            for (int i = 0; i < MAX_COLORS; i++) POSITIONS[i] = (float)i / (float)(MAX_COLORS - 1);
+            for (int i = 0; i < MAX_COLORS; i++) POSITIONS[i] = (float)i / (MAX_COLORS - 1);
             // Count must be set after COLORS and POSITIONS, because its setter copies and rescales
             // from them.
             Count = 8;
@@ -292,7 +292,7 @@ namespace Filters
             try
             {
                 for (int i = 0; i < MAX_COLORS; i++)
-                    POSITIONS[i] = (float)i / (float)(MAX_COLORS - 1);
+                    POSITIONS[i] = (float)i / (MAX_COLORS - 1);
                 // Setting Count to itself rebuilds the working arrays from the new positions.
                 Count = count;
             }

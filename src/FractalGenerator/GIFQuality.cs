@@ -74,7 +74,7 @@ namespace FractalGenerator
 							point = new Point(x, y);
 						}
 					} else {
-						*(outRow + 3) = (byte) 255;
+						*(outRow + 3) = 255;
 					}
 					
 					srcRow += 4;

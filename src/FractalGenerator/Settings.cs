@@ -107,7 +107,7 @@ namespace FractalGenerator {
         }	
         
         public static string GetString(string key, string defaultValue) {
-            return (string)GetObject(key, (object)defaultValue);
+            return (string)GetObject(key, defaultValue);
         }
         
         public static void SetString(string key, string value) {
@@ -205,7 +205,7 @@ namespace FractalGenerator {
                 thumb.Save(m, System.Drawing.Imaging.ImageFormat.Png);
                 // GetBuffer returns the whole internal buffer, which can be longer than the PNG
                 // data, so trailing zero bytes may be encoded too.
-                byte[] bytImage = (byte[])m.GetBuffer();
+                byte[] bytImage = m.GetBuffer();
                 string strImage = Convert.ToBase64String(bytImage);
                 SetString(key, strImage);
                 m.Close();

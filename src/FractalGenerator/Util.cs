@@ -116,7 +116,7 @@ namespace FractalGenerator {
 		/// (width,height)の画像を、rectの内部に収まるようにフィットさせた矩形を返す
 		/// </summary>
 		public static RectangleF FitPicture(Rectangle rect, int width, int height, int d) {
-			RectangleF rct = (RectangleF) rect;
+			RectangleF rct = rect;
 			try {
 				int w = rect.Width - 2*d;
 				int h = rect.Height - 2*d;

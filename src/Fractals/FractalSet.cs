@@ -177,7 +177,7 @@ namespace Fractals
 				HSL hslCurrent = new HSL( );
 				// Hue rotates once around the wheel over maxIter iterations, offset by h; with h =
 				// 90, index 128 and maxIter 512 the hue is 180 degrees, stored as 0.5.
-				double	hval = ( h + ( index * 360.0 / (double) maxIter ) ) % 360.0;
+				double	hval = ( h + ( index * 360.0 / maxIter ) ) % 360.0;
 
 				hslCurrent.H = hval / 360.0;
 				hslCurrent.S = 0.9;
@@ -269,13 +269,13 @@ namespace Fractals
 							// get color value for relevant index
 							Color color = GetColorVal( index, size );
 							//
-							dst[3] = (byte) byte.MaxValue;
+							dst[3] = byte.MaxValue;
 							// red
-							dst[2] = (byte) color.R;
+							dst[2] = color.R;
 							// green
-							dst[1] = (byte) color.G;
+							dst[1] = color.G;
 							// blue
-							dst[0] = (byte) color.B;
+							dst[0] = color.B;
 						}
 					}
 					dst += dstOffset;
@@ -305,13 +305,13 @@ namespace Fractals
 							// get color value for relevant index
 							Color color = GetColorVal( index, size );
 							//
-							dst[3] = (byte) byte.MaxValue;
+							dst[3] = byte.MaxValue;
 							// red
-							dst[2] = (byte) color.R;
+							dst[2] = color.R;
 							// green
-							dst[1] = (byte) color.G;
+							dst[1] = color.G;
 							// blue
-							dst[0] = (byte) color.B;
+							dst[0] = color.B;
 						}
 						dst += dstOffset;
 					}
@@ -543,8 +543,8 @@ namespace Fractals
 			imgCenter = ( ymin + ymax ) / 2;
 
 			// adjust scale
-			deltaReal = (double)( xmax - xmin ) / width;
-			deltaImg  = (double)( ymax - ymin ) / height;
+			deltaReal = ( xmax - xmin ) / width;
+			deltaImg  = ( ymax - ymin ) / height;
 
 			// select maximal scale for image zoom
 			// If not, we lose accuracy

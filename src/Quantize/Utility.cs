@@ -78,13 +78,13 @@ namespace Quantize
         {
             // Values in range are truncated, not rounded, so 254.9 becomes 254; NaN fails both
             // tests and goes to the cast.
-            if (x > (double)255)
+            if (x > 255)
             {
-                return (byte)255;
+                return 255;
             }
-            else if (x < (double)0)
+            else if (x < 0)
             {
-                return (byte)0;
+                return 0;
             }
             else
             {
@@ -99,13 +99,13 @@ namespace Quantize
         /// <returns>Value of x after it's clamped so that 0 &lt;= x &lt;= 255.</returns>
         public static byte ClampToByte(float x)
         {
-            if (x > (float)255)
+            if (x > 255)
             {
-                return (byte)255;
+                return 255;
             }
-            else if (x < (float)0)
+            else if (x < 0)
             {
-                return (byte)0;
+                return 0;
             }
             else
             {
@@ -120,13 +120,13 @@ namespace Quantize
         /// <returns>Value of x after it's clamped so that 0 &lt;= x &lt;= 255.</returns>
         public static byte ClampToByte(int x)
         {
-            if (x > (int)255)
+            if (x > 255)
             {
-                return (byte)255;
+                return 255;
             }
-            else if (x < (int)0)
+            else if (x < 0)
             {
-                return (byte)0;
+                return 0;
             }
             else
             {
