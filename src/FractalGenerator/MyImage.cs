@@ -352,7 +352,7 @@ namespace FractalGenerator
 		/// 指定した大きさ、指定した解像度の、透明な画像を作る
 		/// </summary>
 		public static Bitmap NewImage(int width, int height, float horizontalResolution, float verticalResolution) {
-			return NewImage(width, height, System.Drawing.Color.FromArgb(0, 255, 255, 255), horizontalResolution, verticalResolution);
+			return NewImage(width, height, transparentColor, horizontalResolution, verticalResolution);
 		}
 
 		/// <summary>
