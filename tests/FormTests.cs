@@ -213,6 +213,18 @@ public class FormTests
             Assert.Equal(8, form.fractal.linearGradient.Count);
             Assert.Equal(8, form.trackColors.Value);
             Assert.Equal(8, picker.Count);
+
+            // With Alternating on, a drag of stop 1 (at 1/5) past stop 2 (at 2/5) swaps the two
+            // colours on every stop, and the editor shows the gradient's colours
+            gradient = form.fractal.linearGradient;
+            gradient.ResetPositions();
+            gradient.Alternating = true;
+            form.trackColors.Value = 6;
+            Mouse(picker, "ColorBlendPicker_MouseDown", 32 + 252 / 5);
+            Mouse(picker, "ColorBlendPicker_MouseMove", 32 + 252 / 2);
+            Mouse(picker, "ColorBlendPicker_MouseUp", 32 + 252 / 2);
+            for (int i = 0; i < gradient.Count; i++)
+                Assert.Equal(gradient.GetColor(i).ToArgb(), picker.GetColor(i).ToArgb());
         }
     }
 

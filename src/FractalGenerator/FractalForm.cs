@@ -821,7 +821,7 @@ namespace FractalGenerator
                 fractal.linearGradient.SetColor(p1, colorBlendPicker1.GetColor(p1), p2, colorBlendPicker1.GetColor(p2));
                 fractal.linearGradient.SetPosition(p2, colorBlendPicker1.GetPosition(p2));
             }
-            Recolor(true);
+            GradientChanged();
         }
 
         void colorBlendPicker1_PositionChanged(object sender, System.EventArgs e)
